@@ -29,7 +29,7 @@ namespace Dalvatro.SYSADEX.Common
         /// <summary>
         /// Passes null to the base, so this instance is not bound to any assembly, file or section.
         /// </summary>
-        public AppSettings():base(null)
+        public AppSettings():base((PropertyList)null)
         {
         }
 

@@ -1,5 +1,4 @@
 using System;
-using Dalvatro.SYSADEX.Common.Logging;
 
 namespace Dalvatro.SYSADEX.Common
 {

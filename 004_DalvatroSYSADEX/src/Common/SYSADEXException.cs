@@ -47,7 +47,7 @@ namespace Dalvatro.SYSADEX.Common
         /// </summary>
         /// <param name="asMessage">Exception message</param>
         /// <param name="aoParams">Exception params</param>
-        public SYSADEXException(string asMessage, object[] aoParams) : base(asMessage)
+        public SYSADEXException(string asMessage, params object[] aoParams) : base(asMessage)
         {
             // The caller's array is stored as is, not copied, so later changes to it alter
             // Message.

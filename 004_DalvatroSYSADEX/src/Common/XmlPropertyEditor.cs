@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Text;
 using System.Reflection;
-using Dalvatro.SYSADEX.Common.Recording.Util;
 using Dalvatro.SYSADEX.Common.Properties;
 using System.Diagnostics;
 using Dalvatro.SYSADEX.Util;
@@ -431,7 +430,7 @@ namespace Dalvatro.SYSADEX.Common
         {
             get
             {
-                return PropertyType.Implements(typeof(IList));
+                return ObjectUtils.Implements(PropertyType, typeof(IList));
             }
         }
 
@@ -439,7 +438,7 @@ namespace Dalvatro.SYSADEX.Common
         {
             get
             {
-                return PropertyType.Implements(typeof(IDictionary));
+                return ObjectUtils.Implements(PropertyType, typeof(IDictionary));
             }
         }
 
@@ -518,13 +517,13 @@ namespace Dalvatro.SYSADEX.Common
             if (PropertyType.IsArray) return PropertyType.GetElementType();
             else if (PropertyType.IsGenericType)
             {
-                if (PropertyType.Implements(typeof(IList)))
+                if (ObjectUtils.Implements(PropertyType, typeof(IList)))
                 {
                     Type[] ltTypes = PropertyType.GetGenericArguments();
                     return ltTypes[0];
                 }
 
-                if (PropertyType.Implements(typeof(IDictionary)))
+                if (ObjectUtils.Implements(PropertyType, typeof(IDictionary)))
                 {
                     Type[] ltTypes = PropertyType.GetGenericArguments();
                     return ltTypes[1];

@@ -181,7 +181,7 @@ namespace Dalvatro.SYSADEX.Common.Security
 					string lsLic = lsDigest.Substring(idx);
 					if (!String.IsNullOrEmpty(lsLic))
 					{
-						string lsLicensePath = lsLic.GetKeyValue("__V", ";");
+						string lsLicensePath = StringUtils.GetKeyValue(lsLic, "__V", ";");
 						lsDigest = lsDigest.Remove(lsDigest.IndexOf("__V"));
 						ioLicenseManager = new LicenseManager(lsLicensePath);
 					}
@@ -241,7 +241,7 @@ namespace Dalvatro.SYSADEX.Common.Security
 				// year; the value needs at least eight digits or Substring throws.
 				liVal /= liKey;
 				liVal ^= liKey;
-				string lsValue = liVal.ToString(8);
+				string lsValue = StringUtils.ToString(liVal, 8);
 				for (int i = 0; i < 8; i++)
 				{
 					li = Convert.ToInt32(SYSADEX_DATEMASK.Substring(i, 1));

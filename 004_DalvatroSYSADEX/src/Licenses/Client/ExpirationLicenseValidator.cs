@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Configuration.Install;
-using Dalvatro.SYSADEX.Common.Objects;
 using Dalvatro.SYSADEX.Common;
-using Dalvatro.SYSADEX.Common.Logging;
 using Newtonsoft.Json;
 
 namespace Dalvatro.SYSADEX.Licenses.Client

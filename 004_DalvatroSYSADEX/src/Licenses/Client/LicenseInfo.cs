@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration.Install;
-using Dalvatro.SYSADEX.Common.Objects;
 using Dalvatro.SYSADEX.Common;
 using Newtonsoft.Json;
 
