@@ -25,9 +25,9 @@ namespace Dalvatro.SYSADEX.Common
 
       public string ToExtenso()
       {
-         // The value is formatted with the current culture's "N2" before being spelled out; null
-         // is passed for no value.
-         return NumberUtils.ValorExtenso(Value.HasValue? Value.GetValueOrDefault().ToString("N2") : null);
+         // The value is formatted with the current culture's "N2" before being spelled out; no
+         // value is spelled as zero.
+         return NumberUtils.ValorExtenso(Value.HasValue? Value.GetValueOrDefault().ToString("N2") : "0");
       }
    }
 }

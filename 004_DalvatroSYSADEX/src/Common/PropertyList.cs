@@ -291,7 +291,7 @@ namespace Dalvatro.SYSADEX.Common
         public bool IsReal(string asKey)
         {
             if (!IsEmpty(asKey))
-                return ObjectUtils.IsBoolean(this[asKey]);
+                return ObjectUtils.IsReal(this[asKey]);
             else
                 return false;
         }

@@ -58,8 +58,8 @@ namespace Dalvatro.SYSADEX.Common
             FieldInfo[] oFields = typeof(PropertyMetaData).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             foreach (FieldInfo oField in oFields)
             {
-                // Attributes are looked up by the lower-cased field name, e.g. "readonly".
-                Object value = aoReader.GetAttribute(oField.Name.ToLower());
+                // Attributes are looked up by the field name, as WriteMetaData writes them, e.g. "readOnly".
+                Object value = aoReader.GetAttribute(oField.Name);
 
                 // An empty attribute is skipped, leaving the field unset so the property default
                 // applies.

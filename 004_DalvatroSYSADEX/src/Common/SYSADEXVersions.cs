@@ -102,7 +102,7 @@ namespace Dalvatro.SYSADEX.Common
           AssemblyName loAssemblyName = aoSYSADEXAssembly.GetName();
 
           // Assemblies that do not reference this framework assembly are skipped.
-          if (!ArrayUtils.In(loAssemblyName, aoAppAssembly.GetReferencedAssemblies())) 
+          if (!ArrayUtils.In(loAssemblyName.Name, Array.ConvertAll(aoAppAssembly.GetReferencedAssemblies(), a => a.Name))) 
               return;
 
           Version loSYSADEXAssemblyVersion = VersionUtils.GetFileVersion(aoSYSADEXAssembly);

@@ -552,9 +552,8 @@ namespace Dalvatro.SYSADEX.Common
 
         internal void AddRange(Dictionary<String, PropertyMetaData> aoMetaData)
         {
-            ioMetaData.Clear();
             foreach (KeyValuePair<String, PropertyMetaData> lo in aoMetaData)
-                ioMetaData.Add(lo.Key, new PropertyMetaData(lo.Value));
+                ioMetaData[lo.Key] = new PropertyMetaData(lo.Value);
         }
 
         internal void AddRange(PropertyListMetaDataCollection aoMetaData)

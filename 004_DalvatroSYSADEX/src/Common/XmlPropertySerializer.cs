@@ -191,7 +191,7 @@ namespace Dalvatro.SYSADEX.Common
         ///
         public void Load( XmlNode aoSection )
         {
-            Load( new StringReader( aoSection.InnerXml ) );
+            Load( new StringReader( aoSection.OuterXml ) );
         }
 
         /// <summary>
@@ -735,7 +735,7 @@ namespace Dalvatro.SYSADEX.Common
             // Valor nulo é tratado de forma especial
             if ( atType != null && aoReader.Value != "null" )
             {
-                if ( !atType.IsPrimitive && typeof( ISerializable ).IsAssignableFrom( atType ) )
+                if ( !atType.IsPrimitive && atType != typeof( string ) && atType.IsSerializable )
                     loValue = Deserialize( aoReader.Value, atType );
                 else
                     loValue = Convert.ChangeType( aoReader.Value, atType );
@@ -860,7 +860,7 @@ namespace Dalvatro.SYSADEX.Common
                 {
                     GetXmlContext( lsKey, out lsContext, out lsName );
                     WriteValue( aoWriter, aoList, lsContext, lsName, aoList[ lsKey ],
-                      XML_ATTR_KEY, lsName, false, null );
+                      XML_ATTR_KEY, lsKey, false, null );
                 }
             }
         }

@@ -221,7 +221,7 @@ namespace Dalvatro.SYSADEX.Data
                  if ((lChar == '"') || (lChar == '\''))
                  {
                      if (lDelimiter == lChar) lDelimiter = '\0';
-                     else lDelimiter = lChar;
+                     else if (lDelimiter == '\0') lDelimiter = lChar;
                  }
 
                  if (lDelimiter == '\0')

@@ -184,10 +184,11 @@ namespace Dalvatro.SYSADEX.Data
         }
 
         /// <summary>
-        /// obj must be a value type; the comparison is left to the wrapped type's CompareTo.
+        /// obj must be a value type or a SqlAnyType; the comparison is left to the wrapped type's CompareTo.
         /// </summary>
         Int32 IComparable.CompareTo(Object obj)
         {
+            if (obj is SqlAnyType) obj = ((SqlAnyType)obj).ioSqlValue;
             return CompareTo((ValueType)obj);
         }
     }

@@ -137,7 +137,7 @@ namespace Dalvatro.SYSADEX.Util
             ParameterModifier[] loMods;
             Type objType;
             object loResult;
-            if (ioParams != null)
+            if (ioParams != null && ioParams.Length > 0)
             {
                 locParams = new Object[ioParams.Length];
                 loMods = new ParameterModifier[1];

@@ -330,7 +330,7 @@ namespace Dalvatro.SYSADEX.Util
                     // When the key starts within asSep.Length characters of the current text
                     // start, the separator check is skipped, which lets a key at the very
                     // beginning match.
-                    if (liSepIndex > 0)
+                    if (liSepIndex >= 0)
                     {
                         string lsSep = lsAuxSource.Substring(
                             liSepIndex, asSep.Length);
