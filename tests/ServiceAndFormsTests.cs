@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
+using System.Windows.Forms;
+using Dalvatro.SYSADEX.Common;
+using Dalvatro.SYSADEX.Services;
+using Dalvatro.SYSADEX.Windows.Dialogs;
+using Dalvatro.SYSADEX.Windows.Forms;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+    public class WindowsServiceTests
+    {
+        private class TickService : WindowsServiceBase
+        {
+            public readonly List<string> Calls = new List<string>();
+            public int Ticks;
+
+            public TickService() { ServiceName = "TickService"; }
+            public void Start(params string[] args) { OnStart(args); }
+            public void Stop() { OnStop(); }
+
+            protected override ServiceSettings CreateSettings()
+            {
+                var settings = new ServiceSettings();
+                settings.UseTimer = true;
+                settings.TimerInterval = 20;
+                return settings;
+            }
+
+            protected override void OnStartService(string[] args) { Calls.Add("start " + string.Join(",", args)); }
+            protected override void OnElapsed() { Ticks++; if (Ticks == 2) throw new InvalidOperationException("tick failed"); }
+            protected override void OnStopService() { Calls.Add("stop"); }
+            protected override void OnFinalizeService() { Calls.Add("finalize"); }
+            protected override void HandleException(Exception ex) { Calls.Add("error " + ex.Message); }
+        }
+
+        [Fact]
+        public void StartsRunsItsTimerAndStops()
+        {
+            var service = new TickService();
+            service.Start("a", "b");
+            Assert.EndsWith("Tests.dll.config", service.Settings.AssemblyConfigFile);
+            for (int i = 0; i < 100 && service.Ticks < 3; i++) Thread.Sleep(20);
+            service.Stop();
+            int ticks = service.Ticks;
+            Thread.Sleep(100);
+
+            Assert.True(ticks >= 3);
+            Assert.Equal(ticks, service.Ticks);
+            Assert.Equal(new[] { "start a,b", "error tick failed", "stop", "finalize" }, service.Calls);
+        }
+    }
+
+    public class WinFormsTests
+    {
+        private class Texts : IResourceProvider
+        {
+            public object GetResource(string asKey) { return GetResource(asKey, null); }
+            public object GetResource(string asKey, CultureInfo aoCulture)
+            {
+                return asKey == "mnuOpen_text" ? "&Abrir" : asKey == "mnuOpen_microHelp" ? "Abre um documento" : null;
+            }
+        }
+
+        private class OkDialog : DialogFormObject
+        {
+            public string Steps = "";
+            protected override void PreOpen() { Steps += "pre;"; }
+            protected override void Open() { Steps += "open;"; }
+            protected override void PostOpen() { Steps += "post;"; btnOK.PerformClick(); }
+        }
+
+        private class Spin : NumericSpin
+        {
+            public void Leave() { OnLeave(EventArgs.Empty); }
+        }
+
+        [Fact]
+        public void MenusDialogsSpinsAndDbMessagesWork()
+        {
+            var open = new ToolStripMenuItem { Name = "mnuOpen" };
+            var save = new ToolStripMenuItem("&Salvar") { Name = "mnuSave" };
+            var file = new ToolStripMenuItem("&Arquivo", null, open, save) { Name = "mnuFile" };
+            var menu = new MenuStrip();
+            menu.Items.Add(file);
+            var manager = new MenuActionManager(new Texts(), menu, null, new ToolStripStatusLabel());
+            manager.ProcessMenu();
+            manager.addGroup("documento", open, save);
+            manager.Enable("documento", false);
+
+            Assert.Equal("&Abrir", open.Text);
+            Assert.Equal("Abre um documento", manager[open].MicroHelp);
+            Assert.Equal("Salvar", manager[save].MicroHelp);
+            Assert.False(manager[open].Enabled);
+            Assert.False(save.Enabled);
+
+            using (var dialog = new OkDialog())
+            {
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                Assert.Equal("pre;open;post;", dialog.Steps);
+            }
+
+            var spin = new Spin { Minimum = 0, Maximum = 100 };
+            int changes = 0;
+            spin.ValueChanged += (s, e) => changes++;
+            spin.Text = "150";
+            spin.Leave();
+            Assert.Equal(100, spin.Value);
+            Assert.Equal(1, changes);
+
+            Assert.Equal("O registro está relacionado a outros registros.", AppMessages.GetDbErrorMessage(547, "conflict"));
+            Assert.Equal("O comando foi cancelado na transação 'T1'.", AppMessages.GetDbErrorMessage(3621, "The statement 'T1' has been terminated."));
+            Assert.Equal("first line", AppMessages.GetDbErrorMessage(99999, "first line\r\nsecond"));
+        }
+    }
+}
