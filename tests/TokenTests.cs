@@ -26,10 +26,13 @@ namespace Tests
             }
         }
 
-        /// <summary>A test CA, trusted by Mono's store, and a signing certificate that it issued.</summary>
+        /// <summary>
+        /// A test CA, trusted by Mono's store, and a signing certificate that it issued. Each CA gets
+        /// a name of its own, so that chains are not built on an older one.
+        /// </summary>
         internal static string MakeCertificates(string asDir, string asName)
         {
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 30 -subj \"/CN=Certificado Test CA\" -keyout ca.key -out ca.pem "
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 30 -subj \"/CN=Certificado Test CA " + Guid.NewGuid().ToString("N") + "\" -keyout ca.key -out ca.pem "
                 + "-addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign,cRLSign", asDir);
             Run("openssl", "req -newkey rsa:2048 -nodes -subj \"/CN=" + asName + "\" -keyout user.key -out user.csr", asDir);
             File.WriteAllText(Path.Combine(asDir, "user.ext"), "keyUsage=critical,digitalSignature,nonRepudiation\n");
