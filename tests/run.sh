@@ -9,4 +9,4 @@ export MONO_IOMAP=all
 # the tests link SoftHSM2 here under a token driver's name
 export PKCS11_DRIVERS=${PKCS11_DRIVERS:-/tmp/certificado-pkcs11}
 export LD_LIBRARY_PATH=$PKCS11_DRIVERS${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
-cd tests/bin/Debug/net48 && $XVFB mono "$RUNNER" Tests.dll "$@"
+cd tests/bin/Debug/net48 && $XVFB mono "$RUNNER" Tests.dll -noshadow "$@"

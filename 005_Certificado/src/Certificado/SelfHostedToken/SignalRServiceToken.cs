@@ -10,11 +10,12 @@ namespace Certificado.SelfHostedToken
 {
     public class SignalRServiceToken : IDisposable
     {
+        private IDisposable webApp;
 
         public void OnStart(string[] args)
         {
             // Start OWIN host 
-            WebApp.Start("http://localhost:8090");
+            webApp = WebApp.Start("http://localhost:8090");
 
         }
 
@@ -39,7 +40,8 @@ namespace Certificado.SelfHostedToken
 
         public void OnStop()
         {
-
+            if (webApp != null)
+                webApp.Dispose();
         }
     }
 }

@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Certificado.Windows;
+using Microsoft.AspNet.SignalR.Client;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the program as Program.Main does, on a thread of its own, and stands in for the web
+    /// page with the SignalR client: each call back from the hub lands in Calls.
+    /// </summary>
+    public class ProgramFixture : IDisposable
+    {
+        public const string Password = "test";
+        private Thread ioThread;
+
+        public readonly BlockingCollection<KeyValuePair<string, JToken>> Calls = new BlockingCollection<KeyValuePair<string, JToken>>();
+        public HubConnection Connection { get; private set; }
+        public IHubProxy Hub { get; private set; }
+        public string Dir { get; private set; }
+        /// <summary>Serial of a signing certificate with its key in the user's store.</summary>
+        public string SignerSerial { get; private set; }
+        public string NoKeySerial { get; private set; }
+        public string NoSignatureUsageSerial { get; private set; }
+
+        public ProgramFixture()
+        {
+            Dir = Path.Combine(Path.GetTempPath(), "program-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Dir);
+            string signer = TokenTests.MakeCertificates(Dir, "Ana Signer");
+            SignerSerial = AddToStore(signer, Path.Combine(Dir, "user.key"));
+            NoKeySerial = AddToStore(MakeLeaf("Sem Chave", "digitalSignature"), null);
+            NoSignatureUsageSerial = AddToStore(MakeLeaf("Sem Assinatura", "keyEncipherment"), Path.Combine(Dir, "Sem Assinatura.key"));
+
+            Start();
+            Connection = new HubConnection(Form1.HubAddress);
+            Hub = Connection.CreateHubProxy("TokenHub");
+            foreach (string name in new[] { "addCertificates", "addFile", "fileUploaded", "handleSignError" })
+            {
+                string method = name;
+                Hub.On<JToken>(method, value => Calls.Add(new KeyValuePair<string, JToken>(method, value)));
+            }
+            Connection.Start().Wait();
+        }
+
+        /// <summary>Starts the program and waits until its hub answers.</summary>
+        public void Start()
+        {
+            ioThread = new Thread(() => Certificado.Program.Main());
+            ioThread.SetApartmentState(ApartmentState.STA);
+            ioThread.Start();
+            for (int i = 0; i < 200 && !HubAnswers(); i++)
+                Thread.Sleep(50);
+        }
+
+        /// <summary>Closes the main window and waits for the program to end.</summary>
+        public void Stop()
+        {
+            Form1 form = Form1.Instance;
+            form.Invoke(new Action(form.Close));
+            ioThread.Join(10000);
+        }
+
+        public static bool HubAnswers()
+        {
+            try
+            {
+                using (var web = new WebClient())
+                    return web.DownloadString(Form1.HubAddress + "/signalr/negotiate?clientProtocol=2.1").Contains("ConnectionId");
+            }
+            catch (WebException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>The next call from the hub, within the time given.</summary>
+        public KeyValuePair<string, JToken> Next(int seconds = 60)
+        {
+            KeyValuePair<string, JToken> call;
+            Assert.True(Calls.TryTake(out call, TimeSpan.FromSeconds(seconds)), "no call from the hub");
+            return call;
+        }
+
+        private string MakeLeaf(string name, string usage)
+        {
+            string key = Path.Combine(Dir, name + ".key"), pem = Path.Combine(Dir, name + ".pem");
+            File.WriteAllText(Path.Combine(Dir, name + ".ext"), "keyUsage=critical," + usage + "\n");
+            TokenTests.Run("openssl", "req -newkey rsa:2048 -nodes -subj \"/CN=" + name + "\" -keyout \"" + key + "\" -out leaf.csr", Dir);
+            TokenTests.Run("openssl", "x509 -req -in leaf.csr -CA ca.pem -CAkey ca.key -CAcreateserial -days 30 -extfile \"" + name + ".ext\" -out \"" + pem + "\"", Dir);
+            return pem;
+        }
+
+        /// <summary>Puts the certificate, and its key when one is given, into Mono's CurrentUser\My.</summary>
+        private string AddToStore(string pem, string key)
+        {
+            string pfx = Path.ChangeExtension(pem, ".pfx");
+            string keyArgs = key == null ? "-nokeys" : "-inkey \"" + key + "\"";
+            TokenTests.Run("openssl", "pkcs12 -export -in \"" + pem + "\" " + keyArgs + " -out \"" + pfx + "\" -passout pass:" + Password
+                + " -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", Dir);
+            TokenTests.Run("certmgr", "-add -c -p " + Password + " My \"" + pfx + "\"", Dir);
+            if (key != null)
+                TokenTests.Run("certmgr", "-importKey -c -p " + Password + " My \"" + pfx + "\"", Dir);
+            return new System.Security.Cryptography.X509Certificates.X509Certificate2(File.ReadAllBytes(pem)).SerialNumber;
+        }
+
+        public void Dispose()
+        {
+            Connection.Stop();
+            if (Form1.Instance != null && ioThread.IsAlive)
+                Stop();
+        }
+    }
+
+    [CollectionDefinition("Program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture>
+    {
+    }
+
+    [Collection("Program")]
+    public class ProgramTests
+    {
+        private readonly ProgramFixture ioProgram;
+
+        public ProgramTests(ProgramFixture aoProgram)
+        {
+            ioProgram = aoProgram;
+        }
+
+        [Fact]
+        public void StartShowsVersionAndCopyrightAndClosingStopsTheHub()
+        {
+            Form1 form = Form1.Instance;
+            string texts = (string)form.Invoke(new Func<string>(() => string.Join("\n", form.Controls.Cast<Control>().Select(c => c.Text))));
+            Assert.Contains(AppInfo.Version, texts);
+            Assert.Contains(AppInfo.CopyRightInfo, texts);
+            Assert.Equal("1.0.0.0", AppInfo.Version);
+
+            ioProgram.Stop();
+            Assert.False(ProgramFixture.HubAnswers());
+            ioProgram.Start();
+            Assert.True(ProgramFixture.HubAnswers());
+            ioProgram.Connection.Stop();
+            ioProgram.Connection.Start().Wait();
+        }
+
+        [Fact]
+        public void ListsTheSigningCertificatesWithAKey()
+        {
+            ioProgram.Hub.Invoke("GetAllCertificates", ioProgram.Connection.ConnectionId).Wait();
+            var call = ioProgram.Next();
+
+            Assert.Equal("addCertificates", call.Key);
+            var codes = call.Value.Select(c => (string)c["code"]).ToList();
+            Assert.Contains(ioProgram.SignerSerial, codes);
+            Assert.DoesNotContain(ioProgram.NoKeySerial, codes);
+            Assert.DoesNotContain(ioProgram.NoSignatureUsageSerial, codes);
+            Assert.Equal("Ana Signer", (string)call.Value.First(c => (string)c["code"] == ioProgram.SignerSerial)["description"]);
+        }
+
+        [Fact]
+        public void ListsOnlyTheChosenCertificates()
+        {
+            ioProgram.Hub.Invoke("GetCertificates", ioProgram.Connection.ConnectionId, new[] { ioProgram.SignerSerial, ioProgram.NoKeySerial }).Wait();
+            var call = ioProgram.Next();
+
+            Assert.Equal("addCertificates", call.Key);
+            Assert.Equal(new[] { ioProgram.SignerSerial }, call.Value.Select(c => (string)c["code"]));
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control inner in All(child))
+                    yield return inner;
+            }
+        }
+
+        [Fact]
+        public void PicksAFileInTheOpenFileDialog()
+        {
+            string file = Path.Combine(ioProgram.Dir, "documento.pdf");
+            File.WriteAllBytes(file, new byte[3000]);
+            var invoke = ioProgram.Hub.Invoke("SelectFile", ioProgram.Connection.ConnectionId);
+            Form dialog = null;
+            for (int i = 0; i < 100 && dialog == null; i++, Thread.Sleep(100))
+                dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+            Thread.Sleep(500);
+            // Types the path into the dialog's file name box and presses its Open button.
+            dialog.Invoke(new Action(() =>
+            {
+                var controls = All(dialog).ToList();
+                controls.OfType<ComboBox>().First(c => c.Visible && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            }));
+            invoke.Wait(TimeSpan.FromSeconds(30));
+            var call = ioProgram.Next();
+
+            Assert.Equal("addFile", call.Key);
+            Assert.Equal(file, (string)call.Value["file"]);
+            Assert.Equal("2KB", (string)call.Value["size"]);
+        }
+    }
+}
