@@ -66,9 +66,13 @@ namespace iTextSharp.text.pdf
 
         private PdfStamper(RP.PdfStamper inner) { Inner = inner; }
 
+        /// <summary>
+        /// The signed document is prepared in memory: under Mono the port's second handle on the
+        /// temporary file is refused as a sharing violation, so tempFile is not used.
+        /// </summary>
         public static PdfStamper CreateSignature(PdfReader reader, Stream os, char pdfVersion, string tempFile, bool append)
         {
-            return new PdfStamper(RP.PdfStamper.CreateSignature(reader.Inner, os, pdfVersion, tempFile, append));
+            return new PdfStamper(RP.PdfStamper.CreateSignature(reader.Inner, os, pdfVersion, null, append));
         }
 
         public PdfSignatureAppearance SignatureAppearance { get { return new PdfSignatureAppearance(Inner.SignatureAppearance); } }

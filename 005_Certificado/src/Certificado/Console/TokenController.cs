@@ -16,7 +16,7 @@ namespace Certificado.Console
 {
     public class TokenHub : Hub
     {
-        private const string PRIVATE_KEY = "<PRIVATE_KEY>";
+        private static readonly string PRIVATE_KEY = System.Configuration.ConfigurationManager.AppSettings["UploadTokenKey"];
 
         public void GetAllCertificates(string clientId)
         {
