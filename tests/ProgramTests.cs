@@ -13,6 +13,10 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using Assert = Xunit.Assert;
 
+// Mono's Windows Forms driver is not safe for two threads drawing at once (the program's window and
+// the WinForms tests' dialogs), so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
