@@ -68,11 +68,14 @@ namespace iTextSharp.text.pdf
 
         /// <summary>
         /// The signed document is prepared in memory: under Mono the port's second handle on the
-        /// temporary file is refused as a sharing violation, so tempFile is not used.
+        /// temporary file is refused as a sharing violation, so tempFile is not used. As in
+        /// iTextSharp 5, the appearance has the Acrobat 6 layers only (no validity mark).
         /// </summary>
         public static PdfStamper CreateSignature(PdfReader reader, Stream os, char pdfVersion, string tempFile, bool append)
         {
-            return new PdfStamper(RP.PdfStamper.CreateSignature(reader.Inner, os, pdfVersion, null, append));
+            RP.PdfStamper stamper = RP.PdfStamper.CreateSignature(reader.Inner, os, pdfVersion, null, append);
+            stamper.SignatureAppearance.Acro6Layers = true;
+            return new PdfStamper(stamper);
         }
 
         public PdfSignatureAppearance SignatureAppearance { get { return new PdfSignatureAppearance(Inner.SignatureAppearance); } }
