@@ -87,6 +87,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ListStyleKeepsEachKeyWithItsContext()
+        {
+            var contacts = new PropertyList();
+            contacts.Add("Email.Principal", "ana@example.com");
+            contacts.Add("Telefone", "1234");
+            var list = new PropertyList();
+            list.Add("Contatos", contacts);
+            list.MetaData.Create("Contatos").Style = XmlStyle.AsList;
+            string file = TempFile();
+            new XmlPropertySerializer(list).Save(file);
+
+            var loaded = new PropertyList();
+            new XmlPropertySerializer(loaded).Load(file);
+
+            var back = (PropertyList)loaded["Contatos"];
+            Assert.Equal("ana@example.com", back["Email.Principal"]);
+            Assert.Equal("1234", back["Telefone"]);
+        }
+
+        [Fact]
         public void LoadsAConfigSectionWithItsGroupPrefix()
         {
             var doc = new XmlDocument();

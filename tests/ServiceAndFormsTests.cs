@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Dalvatro.SYSADEX.Common;
@@ -111,6 +112,25 @@ namespace Tests
             spin.Leave();
             Assert.Equal(100, spin.Value);
             Assert.Equal(1, changes);
+
+            // No printer is installed here: the printer setup can only be cancelled.
+            var printers = new PrinterSetupDialog();
+            bool okEnabled = true;
+            var closer = new Thread(() =>
+            {
+                Form setup = null;
+                for (int i = 0; i < 100 && setup == null; i++, Thread.Sleep(50))
+                    setup = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is PrinterSetupForm);
+                setup.Invoke(new Action(() =>
+                {
+                    okEnabled = setup.Controls.Find("btnOK", true)[0].Enabled;
+                    ((Button)setup.Controls.Find("btnCancel", true)[0]).PerformClick();
+                }));
+            });
+            closer.Start();
+            Assert.Equal(DialogResult.Cancel, printers.ShowDialog());
+            closer.Join();
+            Assert.False(okEnabled);
 
             Assert.Equal("O registro está relacionado a outros registros.", AppMessages.GetDbErrorMessage(547, "conflict"));
             Assert.Equal("O comando foi cancelado na transação 'T1'.", AppMessages.GetDbErrorMessage(3621, "The statement 'T1' has been terminated."));
