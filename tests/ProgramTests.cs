@@ -150,6 +150,14 @@ namespace Tests
             Assert.Contains(AppInfo.CopyRightInfo, texts);
             Assert.Equal("1.0.0.0", AppInfo.Version);
 
+            // Pages of the customer's web system come from another origin (Startup's UseCors).
+            var preflight = (HttpWebRequest)WebRequest.Create(Form1.HubAddress + "/signalr/negotiate");
+            preflight.Method = "OPTIONS";
+            preflight.Headers["Origin"] = "https://sistema.example";
+            preflight.Headers["Access-Control-Request-Method"] = "GET";
+            using (var answer = (HttpWebResponse)preflight.GetResponse())
+                Assert.Equal("https://sistema.example", answer.Headers["Access-Control-Allow-Origin"]);
+
             ioProgram.Stop();
             Assert.False(ProgramFixture.HubAnswers());
             ioProgram.Start();
