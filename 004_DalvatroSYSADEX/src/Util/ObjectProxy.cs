@@ -162,8 +162,6 @@ namespace Dalvatro.SYSADEX.Util
             objType = ioObject.GetType();
             loResult = objType.InvokeMember(isMethodName, BindingFlags.InvokeMethod, null, ioObject, locParams, loMods, null, null);
 
-            // ioParams is dereferenced here even when null, so a call made with zero parameters
-            // throws after the call runs.
             for (int i = 0; i < ioParams.Length; i++)
                 if (ioParams[i].ByRef)
                     ioParams[i].Value = locParams[i];
