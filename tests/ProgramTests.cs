@@ -41,7 +41,8 @@ namespace Tests
         {
             Dir = Path.Combine(Path.GetTempPath(), "program-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
-            string signer = TokenTests.MakeCertificates(Dir, "Ana Signer");
+            // Its revocation list is served by the web system of the XML tests.
+            string signer = TokenTests.MakeCertificates(Dir, "Ana Signer", "http://localhost:8098/files/ca.crl");
             SignerSerial = AddToStore(signer, Path.Combine(Dir, "user.key"));
             NoKeySerial = AddToStore(MakeLeaf("Sem Chave", "digitalSignature"), null);
             NoSignatureUsageSerial = AddToStore(MakeLeaf("Sem Assinatura", "keyEncipherment"), Path.Combine(Dir, "Sem Assinatura.key"));

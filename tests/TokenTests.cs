@@ -30,12 +30,13 @@ namespace Tests
         /// A test CA, trusted by Mono's store, and a signing certificate that it issued. Each CA gets
         /// a name of its own, so that chains are not built on an older one.
         /// </summary>
-        internal static string MakeCertificates(string asDir, string asName)
+        internal static string MakeCertificates(string asDir, string asName, string asCrlUrl = null)
         {
             Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 30 -subj \"/CN=Certificado Test CA " + Guid.NewGuid().ToString("N") + "\" -keyout ca.key -out ca.pem "
                 + "-addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign,cRLSign", asDir);
             Run("openssl", "req -newkey rsa:2048 -nodes -subj \"/CN=" + asName + "\" -keyout user.key -out user.csr", asDir);
-            File.WriteAllText(Path.Combine(asDir, "user.ext"), "keyUsage=critical,digitalSignature,nonRepudiation\n");
+            File.WriteAllText(Path.Combine(asDir, "user.ext"), "keyUsage=critical,digitalSignature,nonRepudiation\n"
+                + (asCrlUrl == null ? "" : "crlDistributionPoints=URI:" + asCrlUrl + "\n"));
             Run("openssl", "x509 -req -in user.csr -CA ca.pem -CAkey ca.key -CAcreateserial -days 30 -extfile user.ext -out user.pem", asDir);
             Run("cert-sync", "--quiet --user ca.pem", asDir);
             return Path.Combine(asDir, "user.pem");

@@ -29,6 +29,21 @@ namespace Tests
         public XmlSigningTests(ProgramFixture aoProgram)
         {
             ioProgram = aoProgram;
+            ioWeb.Files["ca.crl"] = Crl(aoProgram.Dir);
+        }
+
+        /// <summary>An empty revocation list of the test CA, which the signer's certificate names.</summary>
+        private static byte[] Crl(string asDir)
+        {
+            var ca = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(asDir, "ca.pem")));
+            Org.BouncyCastle.Crypto.AsymmetricKeyParameter key;
+            using (var reader = new StreamReader(Path.Combine(asDir, "ca.key")))
+                key = (Org.BouncyCastle.Crypto.AsymmetricKeyParameter)new Org.BouncyCastle.OpenSsl.PemReader(reader).ReadObject();
+            var crl = new Org.BouncyCastle.X509.X509V2CrlGenerator();
+            crl.SetIssuerDN(ca.SubjectDN);
+            crl.SetThisUpdate(DateTime.UtcNow.AddMinutes(-5));
+            crl.SetNextUpdate(DateTime.UtcNow.AddDays(1));
+            return crl.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WITHRSA", key)).GetEncoded();
         }
 
         public void Dispose()
@@ -97,6 +112,8 @@ namespace Tests
             Assert.Equal(1, Count(signature, "SigningCertificate"));
             Assert.Equal(0, Count(signature, "SignatureTimeStamp"));
             Assert.Equal(1, Count(signature, "CertificateValues"));
+            Assert.Equal(1, Count(signature, "CRLRef"));
+            Assert.Equal(1, Count(signature, "EncapsulatedCRLValue"));
         }
 
         [Fact]
