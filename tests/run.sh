@@ -3,7 +3,7 @@
 set -eo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Certificado.slnx -nologo -v quiet
-RUNNER=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
+RUNNER=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 XVFB=""; [ -z "$DISPLAY" ] && XVFB="xvfb-run -a"
 export MONO_IOMAP=all
 # the tests link SoftHSM2 here under a token driver's name
