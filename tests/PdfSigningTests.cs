@@ -165,7 +165,8 @@ namespace Tests
                     ioProgram.SignerSerial, "", ioWeb.Url + "/upload", UploadKey, new[] { "Secretaria" }, null).Wait();
                 Assert.Equal("fileUploaded", ioProgram.Next().Key);
                 Dictionary<string, int> pages;
-                Assert.Equal(Pdf.Pages(ioWeb.Files[name]), Pdf.Signatures(Uploaded().Data, out pages).Values.Count == 1 ? pages["Sign-Field-0"] : -1);
+                Assert.Single(Pdf.Signatures(Uploaded().Data, out pages));
+                Assert.Equal(Pdf.Pages(ioWeb.Files[name]), pages["Sign-Field-0"]);
             }
         }
 
