@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using Certificado.Windows;
@@ -42,10 +43,9 @@ namespace Tests
             Dir = Path.Combine(Path.GetTempPath(), "program-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
             // Its revocation list is served by the web system of the XML tests.
-            string signer = TokenTests.MakeCertificates(Dir, "Ana Signer", "http://localhost:8098/files/ca.crl");
-            SignerSerial = AddToStore(signer, Path.Combine(Dir, "user.key"));
-            NoKeySerial = AddToStore(MakeLeaf("Sem Chave", "digitalSignature"), null);
-            NoSignatureUsageSerial = AddToStore(MakeLeaf("Sem Assinatura", "keyEncipherment"), Path.Combine(Dir, "Sem Assinatura.key"));
+            SignerSerial = AddToStore(() => TokenTests.MakeCertificates(Dir, "Ana Signer", "http://localhost:8098/files/ca.crl"), Path.Combine(Dir, "user.key"));
+            NoKeySerial = AddToStore(() => MakeLeaf("Sem Chave", "digitalSignature"), null);
+            NoSignatureUsageSerial = AddToStore(() => MakeLeaf("Sem Assinatura", "keyEncipherment"), Path.Combine(Dir, "Sem Assinatura.key"));
 
             Start();
             Connection = new HubConnection(Form1.HubAddress);
@@ -106,17 +106,32 @@ namespace Tests
             return pem;
         }
 
-        /// <summary>Puts the certificate, and its key when one is given, into Mono's CurrentUser\My.</summary>
-        private string AddToStore(string pem, string key)
+        /// <summary>
+        /// Puts a certificate that makePem makes, and its key when one is given, into Mono's CurrentUser\My.
+        /// Mono's store does not give back some keys that it imports (a CRT value with a leading zero
+        /// byte, about 1 in 60), so such a certificate is made again with a new key.
+        /// </summary>
+        private string AddToStore(Func<string> makePem, string key)
         {
-            string pfx = Path.ChangeExtension(pem, ".pfx");
-            string keyArgs = key == null ? "-nokeys" : "-inkey \"" + key + "\"";
-            TokenTests.Run("openssl", "pkcs12 -export -in \"" + pem + "\" " + keyArgs + " -out \"" + pfx + "\" -passout pass:" + Password
-                + " -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", Dir);
-            TokenTests.Run("certmgr", "-add -c -p " + Password + " My \"" + pfx + "\"", Dir);
-            if (key != null)
+            for (int attempt = 0; ; attempt++)
+            {
+                string pem = makePem(), pfx = Path.ChangeExtension(pem, ".pfx");
+                string keyArgs = key == null ? "-nokeys" : "-inkey \"" + key + "\"";
+                TokenTests.Run("openssl", "pkcs12 -export -in \"" + pem + "\" " + keyArgs + " -out \"" + pfx + "\" -passout pass:" + Password
+                    + " -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", Dir);
+                TokenTests.Run("certmgr", "-add -c -p " + Password + " My \"" + pfx + "\"", Dir);
+                string serial = new X509Certificate2(File.ReadAllBytes(pem)).SerialNumber;
+                if (key == null)
+                    return serial;
                 TokenTests.Run("certmgr", "-importKey -c -p " + Password + " My \"" + pfx + "\"", Dir);
-            return new System.Security.Cryptography.X509Certificates.X509Certificate2(File.ReadAllBytes(pem)).SerialNumber;
+                using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+                {
+                    store.Open(OpenFlags.ReadOnly);
+                    if (store.Certificates.Find(X509FindType.FindBySerialNumber, serial, false).Cast<X509Certificate2>().Any(c => c.HasPrivateKey))
+                        return serial;
+                }
+                Assert.True(attempt < 5, "Mono's store gives back no key for " + pem);
+            }
         }
 
         public void Dispose()

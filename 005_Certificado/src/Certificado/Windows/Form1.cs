@@ -43,10 +43,14 @@ namespace Certificado.Windows
         }
 
         /// <summary>
-        /// Asks the user for a file in the open-file dialog; null when the dialog is cancelled.
+        /// Asks the user for a file in the open-file dialog; null when the dialog is cancelled. The
+        /// window's own thread waits for the dialog, so that only the dialog's thread reads X events
+        /// under Mono.
         /// </summary>
         public string GetFile()
         {
+            if (InvokeRequired)
+                return (string)Invoke(new Func<string>(GetFile));
             var dialog = new CFileOpenDlgThreadApartmentSafe();
             return dialog.ShowDialog() == DialogResult.OK ? dialog.FilePath : null;
         }
