@@ -47,6 +47,7 @@ namespace Tests
             Assert.Equal(3, ioConnection.SelectAll("SELECT * FROM " + isTable).Count);
             Assert.Equal(2, ioConnection.LoadSql("SELECT id FROM " + isTable + " WHERE score > {min}", ioConnection.CreateParameters("min", 7.5m)).Count);
             Assert.Equal(2, ioConnection.CountSql("SELECT id FROM " + isTable + " WHERE id > 1 ORDER BY id"));
+            Assert.Equal(1, ioConnection.CountSql("select * from " + isTable + " where name = 'Caio' and id > {min} order by id", ioConnection.CreateParameters("min", 1)));
 
             string name;
             Assert.True(ioConnection.SelectInto("SELECT name FROM " + isTable + " WHERE id = {id}", ioConnection.CreateParameters("id", 3), out name));

@@ -61,6 +61,7 @@ namespace Tests
             var serializer = new Dalvatro.SYSADEX.Common.Serialization.XmlSerializer();
             var node = serializer.Serialize(new List<string> { "a", "b" });
             Assert.Equal(new List<string> { "a", "b" }, serializer.Deserialize<List<string>>(node));
+            Assert.Equal(new List<string> { "Café" }, serializer.Deserialize<List<string>>("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ArrayOfString><string>Café</string></ArrayOfString>"));
 
             using (var bitmap = new Bitmap(2, 2))
             using (var png = new MemoryStream())

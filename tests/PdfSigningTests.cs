@@ -18,7 +18,7 @@ namespace Tests
     /// <summary>PDFs made, read and checked with iTextSharp.LGPLv2.Core.</summary>
     public static class Pdf
     {
-        public static byte[] Make(int pages)
+        public static byte[] Make(int pages, L.Rectangle laterPages = null)
         {
             using (var stream = new MemoryStream())
             {
@@ -27,6 +27,8 @@ namespace Tests
                 document.Open();
                 for (int page = 1; page <= pages; page++)
                 {
+                    if (page > 1 && laterPages != null)
+                        document.SetPageSize(laterPages);
                     if (page > 1)
                         document.NewPage();
                     document.Add(new L.Paragraph("Página " + page));
@@ -218,10 +220,18 @@ namespace Tests
             Assert.Equal(2, Pdf.Pages(marked));
             Assert.Contains("/Subtype/Image", Encoding.ASCII.GetString(marked).Replace(" ", ""));
 
-            PDFUtils.WriteReportAuthentication(second, Path.Combine(dir, "auth.pdf"), "ABC-123", "https://validar.example/doc", "Relatório");
-            string text = Pdf.Text(File.ReadAllBytes(Path.Combine(dir, "auth.pdf")));
+            // Each page keeps its size, and the text is drawn over it.
+            string mixed = Path.Combine(dir, "mixed.pdf");
+            File.WriteAllBytes(mixed, Pdf.Make(3, L.PageSize.A4.Rotate()));
+            PDFUtils.WriteReportAuthentication(mixed, Path.Combine(dir, "auth.pdf"), "ABC-123", "https://validar.example/doc", "Relatório");
+            byte[] auth = File.ReadAllBytes(Path.Combine(dir, "auth.pdf"));
+            string text = Pdf.Text(auth);
             Assert.Contains("Código de verificação do documento: ABC-123", text);
             Assert.Contains("Para validar este documento, acesse: https://validar.example/doc", text);
+            var reader = new LP.PdfReader(auth);
+            Assert.Equal(new[] { "595x842", "842x595", "842x595" }, Enumerable.Range(1, 3).Select(p => reader.GetPageSizeWithRotation(p).Width + "x" + reader.GetPageSizeWithRotation(p).Height));
+            string content = Encoding.ASCII.GetString(reader.GetPageContent(2));
+            Assert.InRange(content.IndexOf(" Do"), 0, content.IndexOf("(Para validar"));
         }
     }
 }

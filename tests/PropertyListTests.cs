@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using Dalvatro.SYSADEX.Common;
 using Xunit;
@@ -34,7 +35,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AddRangeKeepsTheTargetsMetadata()
+        public void AddRangeAndBinarySerializationKeepTheMetadata()
         {
             var target = new PropertyList();
             target.Add("A", 1);
@@ -47,6 +48,11 @@ namespace Tests
 
             Assert.Equal("first", target.MetaData["A"].Description);
             Assert.Equal("second", target.MetaData["B"].Description);
+
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, target);
+            stream.Position = 0;
+            Assert.Equal("first", ((PropertyList)new BinaryFormatter().Deserialize(stream)).MetaData["A"].Description);
         }
     }
 
@@ -67,6 +73,9 @@ namespace Tests
             list.Add("Price", 12.5m);
             list.Add("Started", new DateTime(2026, 12, 14, 8, 30, 0));
             list.Add("Id", new Guid("6f1c1e0a-52f3-4f0e-9a4e-0f2a3b4c5d6e"));
+            list.Add("Ports", new List<int> { 8090, 8091 });
+            list.Add("Groups", new Dictionary<string, List<string>> { { "admin", new List<string> { "ana" } } });
+            list.MetaData.Create("Groups").AddChild("admin", new PropertyMetaData { Description = "administradores" });
             var meta = list.MetaData.Create("Port");
             meta.ReadOnly = true;
             meta.DisplayValue = "porta";
@@ -84,6 +93,13 @@ namespace Tests
             Assert.Equal(new Guid("6f1c1e0a-52f3-4f0e-9a4e-0f2a3b4c5d6e"), loaded["Id"]);
             Assert.True(loaded.MetaData["Port"].ReadOnly);
             Assert.Equal("porta", loaded.MetaData["Port"].DisplayValue);
+            Assert.Equal(new List<int> { 8090, 8091 }, loaded["Ports"]);
+
+            // What was loaded is saved and loaded again.
+            new XmlPropertySerializer(loaded).Save(file);
+            var again = new PropertyList();
+            new XmlPropertySerializer(again).Load(file);
+            Assert.Equal("ana", ((Dictionary<string, List<string>>)again["Groups"])["admin"][0]);
         }
 
         [Fact]

@@ -113,9 +113,11 @@ namespace Tests
             Assert.Equal(100, spin.Value);
             Assert.Equal(1, changes);
 
-            // No printer is installed here: the printer setup can only be cancelled.
+            // No printer is installed here: the printer setup can only be cancelled. Cancel returns
+            // to the printer selected when it opened.
             var printers = new PrinterSetupDialog();
-            bool okEnabled = true;
+            bool okEnabled = true, setupEnabled = false;
+            int selectedAfterCancel = -1;
             var closer = new Thread(() =>
             {
                 Form setup = null;
@@ -124,13 +126,20 @@ namespace Tests
                 setup.Invoke(new Action(() =>
                 {
                     okEnabled = setup.Controls.Find("btnOK", true)[0].Enabled;
+                    var list = (ListBox)setup.Controls.Find("lbxPrinters", true)[0];
+                    list.Items.AddRange(new object[] { "A", "B" });
+                    list.SelectedIndex = 1;
+                    setupEnabled = setup.Controls.Find("btnSetup", true)[0].Enabled;
                     ((Button)setup.Controls.Find("btnCancel", true)[0]).PerformClick();
+                    selectedAfterCancel = list.SelectedIndex;
                 }));
             });
             closer.Start();
             Assert.Equal(DialogResult.Cancel, printers.ShowDialog());
             closer.Join();
             Assert.False(okEnabled);
+            Assert.True(setupEnabled);
+            Assert.Equal(0, selectedAfterCancel);
 
             Assert.Equal("O registro está relacionado a outros registros.", AppMessages.GetDbErrorMessage(547, "conflict"));
             Assert.Equal("O comando foi cancelado na transação 'T1'.", AppMessages.GetDbErrorMessage(3621, "The statement 'T1' has been terminated."));

@@ -19,6 +19,7 @@ namespace Tests
         {
             Assert.Equal("2", StringUtils.GetKeyValue("A=1;B=2", "B", ";"));
             Assert.Equal("007", StringUtils.ToString(7, 3));
+            Assert.Equal("b", StringUtils.GetTokenByIndex("a::b::c", "::", 1));
             Assert.Equal("Acao", StringUtils.RemoveAccents("Ação"));
             Assert.True(StringUtils.Like("certificado.pdf", "%.pdf"));
             Assert.Equal(new[] { "assinar", "o", "arquivo" }, new StringTokenizer("assinar  o\tarquivo").Cast<string>().ToArray());
@@ -31,6 +32,7 @@ namespace Tests
             Assert.Equal("Cento e vinte e três reais e quarenta e cinco centavos", NumberUtils.ValorExtenso(123.45m));
             Assert.Equal("Um real", new Money(1m).ToExtenso());
             Assert.Equal(1.24m, new DecimalEx(2) { Value = 1.235m }.Value);
+            Assert.Equal(1.24m, new Money(1.235m).Value);
 
             Assert.Equal("14 de Dezembro de 2026", DateTimeUtils.DataExtenso(new DateTime(2026, 12, 14), null));
             Assert.Equal(new DateTime(2026, 12, 14, 8, 0, 0, DateTimeKind.Utc), DateTimeUtils.FromUnixTimestamp(DateTimeUtils.ToUnixTimestamp(new DateTime(2026, 12, 14, 8, 0, 0, DateTimeKind.Utc))));
@@ -41,6 +43,7 @@ namespace Tests
             Assert.Equal("Pessoa jurídica", EnumUtils.GetDescription(Kind.PJ));
             Assert.Equal(Kind.PF, EnumUtils.FromDescription<Kind>("Pessoa física"));
             Assert.Equal(HashCodeUtils.Hash(new object[] { 1, "a" }), HashCodeUtils.Hash(new object[] { 1, "a" }));
+            Assert.Equal(HashCodeUtils.Hash(new object[] { 1, new object[] { 2, 3 } }), HashCodeUtils.Hash(new object[] { 1, new[] { 2, 3 } }));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace Dalvatro.SYSADEX.Common
       public DecimalEx(int precision, decimal initialValue)
       {
          _precision = precision;
-         _value = initialValue;
+         Value = initialValue;
       }
 
       public decimal? Value

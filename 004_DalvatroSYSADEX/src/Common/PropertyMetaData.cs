@@ -6,6 +6,7 @@ using System.Xml;
 /* After refactor, PropertyMetaData is a container of additional property data as sorted in a PropertyList, mostly for UI. */
 namespace Dalvatro.SYSADEX.Common
 {
+    [Serializable]
     public class PropertyMetaData
     {
         private static Dictionary<string, object> soDefaultValues;
@@ -98,8 +99,8 @@ namespace Dalvatro.SYSADEX.Common
             {
                 Object value = oField.GetValue(aoMetaData);
 
-                //do not persist ioPropList
-                if (value != null && oField.Name != "ioPropList")
+                //do not persist ioPropList nor ioChildMetaData (each dictionary entry writes its own)
+                if (value != null && oField.Name != "ioPropList" && oField.Name != "ioChildMetaData")
                 {
                     aoWriter.WriteStartAttribute("", oField.Name, null);
                     aoWriter.WriteString(value.ToString());

@@ -530,9 +530,12 @@ namespace Dalvatro.SYSADEX.Common
             IList loList = (IList) aoList;
             int liCount = int.Parse( aoReader.GetAttribute( XML_ATTR_COUNT ) );
 
-            // Faz o buffer da lista, para não lançar exceção caso o index esteja fora do array
+            // Faz o buffer da lista, para não lançar exceção caso o index esteja fora do array;
+            // uma lista de tipo valor (List<int>) recebe o valor padrão do tipo no lugar de null
+            Type loItemType = aoList.GetType().IsGenericType ? aoList.GetType().GetGenericArguments()[ 0 ] : typeof( object );
+            object loEmpty = loItemType.IsValueType ? Activator.CreateInstance( loItemType ) : null;
             for ( int i = 0; i < liCount; i++ )
-                loList.Add( null );
+                loList.Add( loEmpty );
             
             string lsList = aoReader.Name;
             bool lbStop = liCount == 0;
@@ -611,7 +614,7 @@ namespace Dalvatro.SYSADEX.Common
                                 {
                                     lsValue = loValue;
                                     
-                                    if ( lsKey != null )
+                                    if ( lsKey != null && aoDestList.MetaData[ lsProp ] != null )
                                     {
                                         aoDestList.MetaData.Create( asKey ).AddChild( lsKey.ToString(), aoDestList.MetaData[ lsProp ] );
                                         aoDestList.MetaData.Remove( lsProp );

@@ -801,13 +801,13 @@ namespace Dalvatro.SYSADEX.Data
 				throw new ConnectionException(Messages.MalformedSql);
 			int liTotal;
 
-			// Example: "select a from t where x=1 order by a" becomes "SELECT COUNT(*) FROM T
-			// WHERE X=1 ".
-			string lsSql = "SELECT COUNT(*) " + asSql.ToUpper().Substring(liIndex);
+			// Example: "select a from t where x=1 order by a" becomes "SELECT COUNT(*) from t
+			// where x=1 ".
+			string lsSql = "SELECT COUNT(*) " + asSql.Substring(liIndex);
 
 			// The search runs on the rewritten query, which starts with "SELECT COUNT(*) ", so a
 			// match can never be at index 0 and > 0 is enough.
-			liIndex = lsSql.IndexOf("ORDER BY");
+			liIndex = lsSql.ToUpper().IndexOf("ORDER BY");
 			if (liIndex > 0)
 				lsSql = lsSql.Substring(0, liIndex);
 			//create a new query from SELECT COUNT(*)

@@ -199,9 +199,9 @@ namespace Dalvatro.SYSADEX.Util
             else{
                 // Elements of nested arrays are folded into the same running value, so {1, {2}}
                 // hashes like {1, 2}, and an empty inner array adds nothing.
-                object[] items = (object[]) aoObject;
+                Array items = (Array) aoObject;
                 for (int i = 0; i < items.Length; i++) {
-                    object item = items[i]; 
+                    object item = items.GetValue(i); 
                     // recursively call the Hash method to handle nested arrays
                     lValue = Hash(lValue, item);
                 }

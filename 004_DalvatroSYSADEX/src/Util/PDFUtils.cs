@@ -109,17 +109,10 @@ namespace Dalvatro.SYSADEX.Util
             PdfContentByte pcb = writer.DirectContent;
             for (int pag = 1; (pag <= numberOfPages); pag++)
             {
-                pcb.BeginText();
-                BaseFont bf = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, false);
-                pcb.SetColorFill(BaseColor.BLACK);
-                pcb.SetFontAndSize(bf, 8);
-                // The link line sits above the code line (y 18 vs 8 points from the bottom).
-                pcb.ShowTextAligned(PdfContentByte.ALIGN_LEFT, sMensagem, 10, 18, 0);
-                pcb.ShowTextAligned(PdfContentByte.ALIGN_LEFT, hashCode, 10, 8, 0);
-                pcb.EndText();
-                // Sets the size for the next page created by NewPage below; the text above is
-                // drawn on the current page before the import.
+                // Each output page takes the size of the source page that it shows; on the first
+                // page, still empty, NewPage only applies the size.
                 doc.SetPageSize(aoReader.GetPageSizeWithRotation(pag));
+                doc.NewPage();
 
                 PdfImportedPage importedPage = writer.GetImportedPage(aoReader, pag);
 
@@ -129,7 +122,15 @@ namespace Dalvatro.SYSADEX.Util
                 else
                     pcb.AddTemplate(importedPage, 0, 0);
 
-                doc.NewPage();
+                // The text is drawn over the imported page, so an opaque page does not hide it.
+                pcb.BeginText();
+                BaseFont bf = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.CP1252, false);
+                pcb.SetColorFill(BaseColor.BLACK);
+                pcb.SetFontAndSize(bf, 8);
+                // The link line sits above the code line (y 18 vs 8 points from the bottom).
+                pcb.ShowTextAligned(PdfContentByte.ALIGN_LEFT, sMensagem, 10, 18, 0);
+                pcb.ShowTextAligned(PdfContentByte.ALIGN_LEFT, hashCode, 10, 8, 0);
+                pcb.EndText();
             }
             doc.Close();
             writer.Close();

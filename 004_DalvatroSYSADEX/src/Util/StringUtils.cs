@@ -948,7 +948,7 @@ namespace Dalvatro.SYSADEX.Util
             {
                 // Point to the next position after the separator
                 // for the previously found token, continue looping
-                asSource = asSource.Substring(asSource.IndexOf(asSeparator) + 1);
+                asSource = asSource.Substring(asSource.IndexOf(asSeparator) + asSeparator.Length);
 
                 // If there is no more string then there is no more data
                 if (string.IsNullOrEmpty(asSource))

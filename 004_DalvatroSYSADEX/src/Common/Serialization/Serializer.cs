@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 using Dalvatro.SYSADEX.Util;
 
@@ -62,8 +63,10 @@ namespace Dalvatro.SYSADEX.Common.Serialization
 
 		public object Deserialize(string asXml, Type atpObject)
 		{
-			// The string is handed on as UTF-16 bytes without a byte order mark.
-			MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(asXml));
+			// The string is handed on as bytes in the encoding that its declaration names (UTF-8,
+			// XML's default, when it names none), as the reader decodes them.
+			Match loDeclaration = Regex.Match(asXml, "^<\\?xml[^>]*encoding=[\"']([^\"']+)");
+			MemoryStream ms = new MemoryStream((loDeclaration.Success ? Encoding.GetEncoding(loDeclaration.Groups[1].Value) : Encoding.UTF8).GetBytes(asXml));
 			return Deserialize(ms, atpObject);
 		}
 

@@ -94,11 +94,13 @@ namespace Dalvatro.SYSADEX.Windows.Dialogs
             // 
             this.btnCancel.Location = new System.Drawing.Point(12, 44);
             this.btnCancel.Size = new System.Drawing.Size(86, 26);
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // btnOK
             // 
             this.btnOK.Location = new System.Drawing.Point(12, 8);
             this.btnOK.Size = new System.Drawing.Size(86, 26);
+            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
             // 
             // pnDialog
             // 
@@ -137,6 +139,7 @@ namespace Dalvatro.SYSADEX.Windows.Dialogs
             this.lbxPrinters.Name = "lbxPrinters";
             this.lbxPrinters.Size = new System.Drawing.Size(250, 160);
             this.lbxPrinters.TabIndex = 7;
+            this.lbxPrinters.SelectedIndexChanged += new System.EventHandler(this.lbxPrinters_SelectedIndexChanged);
             // 
             // pnTitle
             // 
