@@ -27,10 +27,12 @@ namespace Tests
                 document.Open();
                 for (int page = 1; page <= pages; page++)
                 {
-                    if (page > 1 && laterPages != null)
-                        document.SetPageSize(laterPages);
                     if (page > 1)
+                    {
+                        if (laterPages != null)
+                            document.SetPageSize(laterPages);
                         document.NewPage();
+                    }
                     document.Add(new L.Paragraph("Página " + page));
                 }
                 document.Close();
@@ -229,7 +231,7 @@ namespace Tests
             Assert.Contains("Código de verificação do documento: ABC-123", text);
             Assert.Contains("Para validar este documento, acesse: https://validar.example/doc", text);
             var reader = new LP.PdfReader(auth);
-            Assert.Equal(new[] { "595x842", "842x595", "842x595" }, Enumerable.Range(1, 3).Select(p => reader.GetPageSizeWithRotation(p).Width + "x" + reader.GetPageSizeWithRotation(p).Height));
+            Assert.Equal(new[] { "595x842", "842x595", "842x595" }, Enumerable.Range(1, 3).Select(reader.GetPageSizeWithRotation).Select(size => size.Width + "x" + size.Height));
             string content = Encoding.ASCII.GetString(reader.GetPageContent(2));
             Assert.InRange(content.IndexOf(" Do"), 0, content.IndexOf("(Para validar"));
         }

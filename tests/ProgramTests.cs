@@ -113,10 +113,10 @@ namespace Tests
         /// </summary>
         private string AddToStore(Func<string> makePem, string key)
         {
+            string keyArgs = key == null ? "-nokeys" : "-inkey \"" + key + "\"";
             for (int attempt = 0; ; attempt++)
             {
                 string pem = makePem(), pfx = Path.ChangeExtension(pem, ".pfx");
-                string keyArgs = key == null ? "-nokeys" : "-inkey \"" + key + "\"";
                 TokenTests.Run("openssl", "pkcs12 -export -in \"" + pem + "\" " + keyArgs + " -out \"" + pfx + "\" -passout pass:" + Password
                     + " -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", Dir);
                 TokenTests.Run("certmgr", "-add -c -p " + Password + " My \"" + pfx + "\"", Dir);

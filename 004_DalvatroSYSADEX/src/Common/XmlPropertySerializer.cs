@@ -532,8 +532,7 @@ namespace Dalvatro.SYSADEX.Common
 
             // Faz o buffer da lista, para não lançar exceção caso o index esteja fora do array;
             // uma lista de tipo valor (List<int>) recebe o valor padrão do tipo no lugar de null
-            Type loItemType = aoList.GetType().IsGenericType ? aoList.GetType().GetGenericArguments()[ 0 ] : typeof( object );
-            object loEmpty = loItemType.IsValueType ? Activator.CreateInstance( loItemType ) : null;
+            object loEmpty = aoList.GetType().IsGenericType ? ObjectUtils.GetDefault( aoList.GetType().GetGenericArguments()[ 0 ] ) : null;
             for ( int i = 0; i < liCount; i++ )
                 loList.Add( loEmpty );
             
