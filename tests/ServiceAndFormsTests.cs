@@ -80,6 +80,30 @@ namespace Tests
             public void Leave() { OnLeave(EventArgs.Empty); }
         }
 
+        // Opens the printer setup, acts on its form from another thread and clicks Cancel; what the
+        // click throws is thrown here.
+        private static DialogResult CancelPrinterSetup(PrinterSetupDialog aoPrinters, Action<Form> aoAct)
+        {
+            Exception error = null;
+            var closer = new Thread(() =>
+            {
+                Form setup = null;
+                for (int i = 0; i < 100 && setup == null; i++, Thread.Sleep(50))
+                    setup = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is PrinterSetupForm && f.Visible);
+                setup.Invoke(new Action(() =>
+                {
+                    aoAct(setup);
+                    try { ((Button)setup.Controls.Find("btnCancel", true)[0]).PerformClick(); }
+                    catch (Exception e) { error = e; setup.DialogResult = DialogResult.Abort; }
+                }));
+            });
+            closer.Start();
+            DialogResult result = aoPrinters.ShowDialog();
+            closer.Join();
+            if (error != null) throw error;
+            return result;
+        }
+
         [Fact]
         public void MenusDialogsSpinsAndDbMessagesWork()
         {
@@ -113,33 +137,26 @@ namespace Tests
             Assert.Equal(100, spin.Value);
             Assert.Equal(1, changes);
 
-            // No printer is installed here: the printer setup can only be cancelled. Cancel returns
-            // to the printer selected when it opened.
+            // No printer is installed here: Configure leaves the list empty and disables OK, so the
+            // printer setup can only be cancelled.
             var printers = new PrinterSetupDialog();
             bool okEnabled = true, setupEnabled = false;
-            int selectedAfterCancel = -1;
-            var closer = new Thread(() =>
+            ListBox list = null;
+            Assert.Equal(DialogResult.Cancel, CancelPrinterSetup(printers, setup =>
             {
-                Form setup = null;
-                for (int i = 0; i < 100 && setup == null; i++, Thread.Sleep(50))
-                    setup = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is PrinterSetupForm);
-                setup.Invoke(new Action(() =>
-                {
-                    okEnabled = setup.Controls.Find("btnOK", true)[0].Enabled;
-                    var list = (ListBox)setup.Controls.Find("lbxPrinters", true)[0];
-                    list.Items.AddRange(new object[] { "A", "B" });
-                    list.SelectedIndex = 1;
-                    setupEnabled = setup.Controls.Find("btnSetup", true)[0].Enabled;
-                    ((Button)setup.Controls.Find("btnCancel", true)[0]).PerformClick();
-                    selectedAfterCancel = list.SelectedIndex;
-                }));
-            });
-            closer.Start();
-            Assert.Equal(DialogResult.Cancel, printers.ShowDialog());
-            closer.Join();
+                okEnabled = setup.Controls.Find("btnOK", true)[0].Enabled;
+                list = (ListBox)setup.Controls.Find("lbxPrinters", true)[0];
+            }));
             Assert.False(okEnabled);
+            // With printers, Cancel returns to the printer selected when it opened.
+            Assert.Equal(DialogResult.Cancel, CancelPrinterSetup(printers, setup =>
+            {
+                list.Items.AddRange(new object[] { "A", "B" });
+                list.SelectedIndex = 1;
+                setupEnabled = setup.Controls.Find("btnSetup", true)[0].Enabled;
+            }));
             Assert.True(setupEnabled);
-            Assert.Equal(0, selectedAfterCancel);
+            Assert.Equal(0, list.SelectedIndex);
 
             Assert.Equal("O registro está relacionado a outros registros.", AppMessages.GetDbErrorMessage(547, "conflict"));
             Assert.Equal("O comando foi cancelado na transação 'T1'.", AppMessages.GetDbErrorMessage(3621, "The statement 'T1' has been terminated."));

@@ -251,8 +251,9 @@ namespace Dalvatro.SYSADEX.Windows.Dialogs
         private void btnCancel_Click(object sender, EventArgs e)
         {
             // Restores the selection saved at the last OK, so cancelling does not leave a new
-            // printer selected.
-            lbxPrinters.SelectedIndex = iiSelectedIndex;
+            // printer selected; an empty list has none to restore.
+            if (lbxPrinters.Items.Count > 0)
+                lbxPrinters.SelectedIndex = iiSelectedIndex;
             DialogResult = DialogResult.Cancel;
         }
 
