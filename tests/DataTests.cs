@@ -48,6 +48,7 @@ namespace Tests
             Assert.Equal(2, ioConnection.LoadSql("SELECT id FROM " + isTable + " WHERE score > {min}", ioConnection.CreateParameters("min", 7.5m)).Count);
             Assert.Equal(2, ioConnection.CountSql("SELECT id FROM " + isTable + " WHERE id > 1 ORDER BY id"));
             Assert.Equal(1, ioConnection.CountSql("select * from " + isTable + " where name = 'Caio' and id > {min} order by id", ioConnection.CreateParameters("min", 1)));
+            Assert.Equal(2, ioConnection.CountSql("SELECT id, (SELECT MAX(score) FROM " + isTable + ") AS best FROM " + isTable + " WHERE id > 1"));
 
             string name;
             Assert.True(ioConnection.SelectInto("SELECT name FROM " + isTable + " WHERE id = {id}", ioConnection.CreateParameters("id", 3), out name));
@@ -89,6 +90,13 @@ namespace Tests
         public void EnginesAreRegisteredByNameAndUnknownOnesRefused()
         {
             Assert.Equal("?", Connection.GetDBMSInfo("OleDb").ParameterPrefix);
+            var stream = new System.IO.MemoryStream();
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Serialize(stream, Connection.GetDBMSInfo("ODBC"));
+            stream.Position = 0;
+            var copy = (DBMSInfo)formatter.Deserialize(stream);
+            IDataParameter[] parameters = { copy.CreateParameter("id", 1) };
+            Assert.Equal("id = ?", copy.ConvertSqlParameters("id = {id}", ref parameters));
             Assert.NotNull(Connection.GetDBMSInfo(typeof(System.Data.SqlClient.SqlConnection)));
             Assert.Throws<ConnectionException>(() => new Connection("Oracle"));
         }

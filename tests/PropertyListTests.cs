@@ -76,11 +76,18 @@ namespace Tests
             list.Add("Ports", new List<int> { 8090, 8091 });
             list.Add("Groups", new Dictionary<string, List<string>> { { "admin", new List<string> { "ana" } } });
             list.MetaData.Create("Groups").AddChild("admin", new PropertyMetaData { Description = "administradores" });
+            list.Add("Grid", new List<List<int>> { new List<int> { 1, 2 }, new List<int> { 3 } });
+            list.Add("Aliases", new Dictionary<string, string> { { "a", "x" }, { "b", null } });
+            // Every entry of this text-style list is left out, so it is written empty.
+            var blank = new PropertyList();
+            blank.Add("k", null);
+            list.Add("Blank", blank);
+            list.MetaData.Create("Blank").Style = XmlStyle.AsString;
             var meta = list.MetaData.Create("Port");
             meta.ReadOnly = true;
             meta.DisplayValue = "porta";
             string file = TempFile();
-            new XmlPropertySerializer(list).Save(file);
+            new XmlPropertySerializer(list) { SaveNullValues = false }.Save(file);
 
             var loaded = new PropertyList();
             new XmlPropertySerializer(loaded).Load(file);
@@ -94,6 +101,9 @@ namespace Tests
             Assert.True(loaded.MetaData["Port"].ReadOnly);
             Assert.Equal("porta", loaded.MetaData["Port"].DisplayValue);
             Assert.Equal(new List<int> { 8090, 8091 }, loaded["Ports"]);
+            Assert.Equal(new List<int> { 3 }, ((List<List<int>>)loaded["Grid"])[1]);
+            Assert.Null(((Dictionary<string, string>)loaded["Aliases"])["b"]);
+            Assert.Empty((PropertyList)loaded["Blank"]);
 
             // What was loaded is saved and loaded again.
             new XmlPropertySerializer(loaded).Save(file);
@@ -156,6 +166,7 @@ namespace Tests
             Assert.Equal(30, reread.SelectProperty("Timeout").Value);
             Assert.Equal("http://localhost:8090", reread.SelectProperty("Address").Value);
             Assert.Equal(-1, reread.IndexOf("Url"));
+            Assert.Null(reread.SelectProperty("Url"));
             Assert.Equal("Inteiro", reread.SelectProperty("Timeout").DataType.TypeText);
 
             reread.DeleteProperty("Timeout");

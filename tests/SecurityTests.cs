@@ -45,6 +45,18 @@ namespace Tests
                 }
             });
             Assert.Equal("other:rollback;", log);
+
+            // Alone in the transaction, a participant commits in one phase; when its commit fails,
+            // the transaction is aborted.
+            Assert.Throws<TransactionAbortedException>(() =>
+            {
+                using (var scope = new TransactionScope())
+                {
+                    var alone = new VolatileResourceManager<string>("alone");
+                    alone.AtCommit += (r, e) => { throw new InvalidOperationException("disk full"); };
+                    scope.Complete();
+                }
+            });
         }
     }
 

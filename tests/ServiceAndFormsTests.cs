@@ -19,10 +19,12 @@ namespace Tests
         {
             public readonly List<string> Calls = new List<string>();
             public int Ticks;
+            public int PauseAt;
 
             public TickService() { ServiceName = "TickService"; }
             public void Start(params string[] args) { OnStart(args); }
             public void Stop() { OnStop(); }
+            public void Continue() { OnContinue(); }
 
             protected override ServiceSettings CreateSettings()
             {
@@ -33,7 +35,12 @@ namespace Tests
             }
 
             protected override void OnStartService(string[] args) { Calls.Add("start " + string.Join(",", args)); }
-            protected override void OnElapsed() { Ticks++; if (Ticks == 2) throw new InvalidOperationException("tick failed"); }
+            protected override void OnElapsed()
+            {
+                Ticks++;
+                if (Ticks == PauseAt) OnPause();
+                if (Ticks == 2) throw new InvalidOperationException("tick failed");
+            }
             protected override void OnStopService() { Calls.Add("stop"); }
             protected override void OnFinalizeService() { Calls.Add("finalize"); }
             protected override void HandleException(Exception ex) { Calls.Add("error " + ex.Message); }
@@ -53,6 +60,17 @@ namespace Tests
             Assert.True(ticks >= 3);
             Assert.Equal(ticks, service.Ticks);
             Assert.Equal(new[] { "start a,b", "error tick failed", "stop", "finalize" }, service.Calls);
+
+            // Paused while a tick runs, the timer stays stopped until the service continues.
+            var paused = new TickService { PauseAt = 1 };
+            paused.Start();
+            for (int i = 0; i < 100 && paused.Ticks < 1; i++) Thread.Sleep(20);
+            Thread.Sleep(200);
+            Assert.Equal(1, paused.Ticks);
+            paused.Continue();
+            for (int i = 0; i < 100 && paused.Ticks < 3; i++) Thread.Sleep(20);
+            paused.Stop();
+            Assert.True(paused.Ticks >= 3);
         }
     }
 
@@ -122,6 +140,22 @@ namespace Tests
             Assert.Equal("Salvar", manager[save].MicroHelp);
             Assert.False(manager[open].Enabled);
             Assert.False(save.Enabled);
+
+            // A split button on the tool bar copies the menu's children; setting it again rebuilds
+            // the copies, and its button repeats the chosen child once.
+            manager.Enable("documento", true);
+            var split = new ToolStripSplitButton();
+            int opened = 0;
+            open.Click += (s, e) => opened++;
+            manager[file].SetItem(split);
+            manager[file].SetItem(split);
+            Assert.Equal(2, split.DropDownItems.Count);
+            split.PerformButtonClick();
+            Assert.Equal(1, opened);
+            // A filter that keeps no child leaves the split button empty.
+            manager[file].FilterDropDownItems += (s, e) => { };
+            manager[file].SetItem(split);
+            Assert.Empty(split.DropDownItems);
 
             using (var dialog = new OkDialog())
             {

@@ -56,6 +56,35 @@ namespace Tests
             Assert.False(Validation.IsValidCpf("529.982.247-26"));
             Assert.False(Validation.IsValidCnpj("11.222.333/0001-82"));
             Assert.Throws<SYSADEXException>(() => TimeSpanUtils.ConvertStringIntoTimeSpan("0130", "H:M"));
+            Assert.Equal("", StringUtils.GetKeyValue("A=1;B", "B", ";"));
+            Assert.False(Validation.IsValidCnpj("11.222.33A/0001-81"));
+            Assert.Null(new DecimalEx(2).Clone().Value);
+            Assert.Equal(HashCodeUtils.Hash(double.NaN), HashCodeUtils.Hash(double.NaN));
+            Assert.True(CollectionUtils.Equals(new ArrayList { null, 1 }, new ArrayList { null, 1 }));
+        }
+
+        [Fact]
+        public void SeparatorsOfAnyLengthSplitAndReplaceWholeItems()
+        {
+            var items = new ArrayList();
+            CollectionUtils.FromString("::a::::b", "::", items);
+            Assert.Equal(new object[] { "", "a", "", "b" }, items.ToArray());
+
+            string source = "a::::b";
+            Assert.Equal("a", StringUtils.GetToken(ref source, "::"));
+            Assert.Equal("", StringUtils.GetToken(ref source, "::"));
+            Assert.Equal("b", StringUtils.GetToken(ref source, "::"));
+
+            string text = "XMDS=11;MDS=22;";
+            Assert.True(StringUtils.SetKeyValue(ref text, "MDS", "5", ";"));
+            Assert.Equal("XMDS=11;MDS=5;", text);
+
+            string[] keys, values;
+            Assert.Equal(1, StringUtils.SplitKeyList("a=1 b=", out keys, out values, " "));
+            Assert.Equal(new[] { "a" }, keys);
+            var count = System.Threading.Tasks.Task.Run(() => StringUtils.CountOccurrences("abc", ""));
+            Assert.True(count.Wait(10000), "counting an empty text does not end");
+            Assert.Equal(0, count.Result);
         }
     }
 }

@@ -42,8 +42,8 @@ namespace Dalvatro.SYSADEX.Common
 
       public DecimalEx Clone()
       {
-         // A null value is cloned as zero.
-         return new DecimalEx(_precision, _value.GetValueOrDefault());
+         // A null value is cloned as null.
+         return new DecimalEx(_precision) { Value = _value };
       }
    }
 }

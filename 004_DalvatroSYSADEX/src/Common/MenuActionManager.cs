@@ -233,8 +233,8 @@ namespace Dalvatro.SYSADEX.Common
         public ToolStripItem ToolItem
         {
             get { return ioToolItem; }
-            // Each assignment adds the hover handlers again and rebuilds the dropdown copies, so
-            // assigning the same tool item twice duplicates handlers and items.
+            // Each assignment adds the hover handlers again and rebuilds the dropdown copies in
+            // place of the earlier ones, as SetItem documents.
             set
             {
                 ioToolItem = value;
@@ -261,15 +261,19 @@ namespace Dalvatro.SYSADEX.Common
                     if (DropDownItems.Count > 0)
                     {
                         ioContextMenu = new Hashtable();
+                        ioOwner.GetDropDownItems(ioToolItem).Clear();
                         CopyItems(ioItem, ioToolItem);
                         if (ioToolItem is ToolStripSplitButton)
                         {
+                            ((ToolStripSplitButton)ioToolItem).ButtonClick -= new EventHandler(ToolItemButtonClick);
                             ((ToolStripSplitButton)ioToolItem).ButtonClick += new EventHandler(ToolItemButtonClick);
                             // The first copied child sets the split button's starting text, image
-                            // and help. If a filter dropped every child, the collection is empty
-                            // and this index throws.
-                            ToolStripItem loItem = ioOwner.GetDropDownItems(ioToolItem)[0];
-                            OnSplitButtonChangeText((MenuActionItem)ioContextMenu[loItem]);
+                            // and help. If a filter dropped every child, the button keeps its own.
+                            if (ioOwner.GetDropDownItems(ioToolItem).Count > 0)
+                            {
+                                ToolStripItem loItem = ioOwner.GetDropDownItems(ioToolItem)[0];
+                                OnSplitButtonChangeText((MenuActionItem)ioContextMenu[loItem]);
+                            }
                         }
                     }
                 }

@@ -614,9 +614,9 @@ namespace Dalvatro.SYSADEX.Common
 
         public override int GetHashCode()
         {
-            // This is the Hashtable's reference-based hash, so lists that Equals says are equal
-            // can still return different hash codes.
-            return ioItems.GetHashCode();
+            // Lists that Equals says are equal hold as many items, so the count is a hash that
+            // agrees with Equals.
+            return ioItems.Count;
         }
 
 

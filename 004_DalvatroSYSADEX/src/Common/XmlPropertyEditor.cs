@@ -89,10 +89,12 @@ namespace Dalvatro.SYSADEX.Common
 
         public XmlPropertyInfo SelectProperty(string asPropertyName)
         {
-            if (asPropertyName == null)
+            // A name that is not among the loaded properties selects nothing.
+            XmlPropertyInfo loInfo = asPropertyName == null ? null : GetPropertyInfo(asPropertyName);
+            if (loInfo == null)
                 ioSelected = null;
             else
-                ioSelected = new XmlPropertyInfo(GetPropertyInfo(asPropertyName));
+                ioSelected = new XmlPropertyInfo(loInfo);
 
             return ioSelected;
         }

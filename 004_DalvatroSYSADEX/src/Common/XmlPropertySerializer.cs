@@ -537,6 +537,8 @@ namespace Dalvatro.SYSADEX.Common
                 loList.Add( loEmpty );
             
             string lsList = aoReader.Name;
+            // Uma lista dentro de uma lista também se chama item: o fim é o da mesma profundidade
+            int liDepth = aoReader.Depth;
             bool lbStop = liCount == 0;
             while ( !lbStop && aoReader.Read() )
             {
@@ -567,7 +569,7 @@ namespace Dalvatro.SYSADEX.Common
 
                     // Fim do elemento
                     case XmlNodeType.EndElement:
-                        lbStop = aoReader.Name == lsList;
+                        lbStop = aoReader.Name == lsList && aoReader.Depth == liDepth;
                         break;
                 }
             }
@@ -639,6 +641,9 @@ namespace Dalvatro.SYSADEX.Common
                                 throw new SYSADEXException( Messages.errInvalidDictionaryKey );
 
                             loList.Add( lsKey, lsValue );
+                            // A entrada seguinte começa sem chave nem valor (um valor nulo não é gravado)
+                            lsKey = null;
+                            lsValue = null;
                         }
                         else
                             lbStop = aoReader.Name == lsList;
@@ -836,10 +841,11 @@ namespace Dalvatro.SYSADEX.Common
                     lsStr.Append( string.Format( "{0}={1}", name, FormatValue( lsValue ) ) ).Append( asSep );
             }
 
+            // An empty list is written as the <empty> marker that ReadAsString skips
             if ( lsStr.Length > 0 )
                 lsStr.Remove( lsStr.Length - asSep.Length, asSep.Length );
             else
-                lsStr.Append( "" );
+                lsStr.Append( "<empty>" );
 
             aoWriter.WriteString( lsStr.ToString() );
         }

@@ -213,6 +213,8 @@ namespace Dalvatro.SYSADEX.Data
 						Log.InfoFormat(MSG_COMMIT, ResourceDescription);
 						singlePhaseEnlistment.Committed();
 					}
+					else
+						singlePhaseEnlistment.Aborted(loArgs.Reason);
 				}
 				else
 				{
@@ -226,6 +228,8 @@ namespace Dalvatro.SYSADEX.Data
 						else
 							singlePhaseEnlistment.Aborted(UnknownReasonException);
 					}
+					else
+						singlePhaseEnlistment.Aborted(loException ?? loArgs.Reason);
 				}
 				Log.InfoFormat(MSG_END, ResourceDescription);
 			});

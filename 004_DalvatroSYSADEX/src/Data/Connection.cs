@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Dalvatro.SYSADEX.Common;
 using Dalvatro.SYSADEX.Common.Properties;
 #endregion
@@ -684,8 +685,8 @@ namespace Dalvatro.SYSADEX.Data
 		/// <returns>The data reader to be used for reading the SQL</returns>
 		public IDataReader OpenSql(string asSql, CommandType aeType, params IDataParameter[] aoParams)
 		{
-			// This command is not disposed here. Ownership passes to DataReader, which disposes it
-			// together with the reader.
+			// Ownership passes to DataReader, which disposes it together with the reader; it is
+			// disposed here only when the reader cannot be made.
 			IDbCommand loCmd = ioConnection.CreateCommand();
 
 			//Set the command type from the connection
@@ -712,8 +713,18 @@ namespace Dalvatro.SYSADEX.Data
 					loCmd.Parameters.Add(loParam);
 			}
 
-			//create a new DataReader from the command, executing the command in the process
-			DataReader loReader = new DataReader(loCmd);
+			//create a new DataReader from the command, executing the command in the process;
+			// the command is disposed here when that fails
+			DataReader loReader;
+			try
+			{
+				loReader = new DataReader(loCmd);
+			}
+			catch
+			{
+				loCmd.Dispose();
+				throw;
+			}
 			// Safe to clear after execution: the reader has already been produced, and the
 			// parameters become free for reuse.
 			loCmd.Parameters.Clear();
@@ -796,7 +807,12 @@ namespace Dalvatro.SYSADEX.Data
 		public int CountSql(string asSql, params IDataParameter[] loParams)
 		{
 			//Remove the ORDER BY clause
-			int liIndex = asSql.ToUpper().IndexOf("FROM");
+			// The query's own FROM is the first whole word FROM outside parentheses, so a column
+			// such as date_from or a subquery in the select list is passed over.
+			Match loFrom = Regex.Match(asSql, @"\bFROM\b", RegexOptions.IgnoreCase);
+			while (loFrom.Success && asSql.Take(loFrom.Index).Count(c => c == '(') != asSql.Take(loFrom.Index).Count(c => c == ')'))
+				loFrom = loFrom.NextMatch();
+			int liIndex = loFrom.Success ? loFrom.Index : -1;
 			if (liIndex < 0)
 				throw new ConnectionException(Messages.MalformedSql);
 			int liTotal;
@@ -848,11 +864,12 @@ namespace Dalvatro.SYSADEX.Data
 				//if the loReader is not at the end of the result (Read returns true)
 				//	create a new dictionary from the columns, and use the Column
 				//	name as the Key and the Value of the reader column as the Value
+				//	(a repeated name keeps the last column's value)
 				if (loReader.Read())
 				{
 					loResult = new Dictionary<string, object>();
 					for (int i = 0; i < loReader.FieldCount; i++)
-						loResult.Add(loReader.GetName(i), loReader.GetValue(i));
+						loResult[loReader.GetName(i)] = loReader.GetValue(i);
 				}
 			}
 			return loResult;
@@ -888,7 +905,7 @@ namespace Dalvatro.SYSADEX.Data
 				{
 					Dictionary<string, object> loDict = new Dictionary<string, object>();
 					for (int i = 0; i < loReader.FieldCount; i++)
-						loDict.Add(loReader.GetName(i), loReader.GetValue(i));
+						loDict[loReader.GetName(i)] = loReader.GetValue(i);
 					loResult.Add(loDict);
 				}
 			}
@@ -1512,6 +1529,8 @@ namespace Dalvatro.SYSADEX.Data
 
 		public virtual void Dispose()
 		{
+			// A second call finds the fields already released.
+			if (ioConnection == null) return;
 			// The physical connection is closed regardless of the nesting counter.
 			ioConnection.Close();
 			ioConnection.Dispose();

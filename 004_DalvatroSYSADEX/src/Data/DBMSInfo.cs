@@ -52,9 +52,9 @@ namespace Dalvatro.SYSADEX.Data
         }
 
        /// <summary>
-       /// Only the name, connection type, separator and properties are restored here, matching
-       /// GetObjectData. User id, password, parameter type, adapter type and the parameter settings
-       /// come back as their defaults.
+       /// The name, the connection, parameter and adapter types, the separator, the parameter
+       /// settings and the properties are restored here, matching GetObjectData. User id and
+       /// password come back as their defaults.
        /// </summary>
        protected DBMSInfo(System.Runtime.Serialization.SerializationInfo info,
           System.Runtime.Serialization.StreamingContext context)
@@ -63,6 +63,10 @@ namespace Dalvatro.SYSADEX.Data
             itConnectionType = (Type)info.GetValue("Type", typeof(System.Type));
             isSeparator = info.GetString("Separator");
             ioProperties = (PropertyList)info.GetValue("DefProps", typeof(PropertyList));
+            itDataParameter = (Type)info.GetValue("ParameterType", typeof(System.Type));
+            itAdapterType = (Type)info.GetValue("AdapterType", typeof(System.Type));
+            ibNamedParameters = info.GetBoolean("NamedParameters");
+            isParameterPrefix = info.GetString("ParameterPrefix");
         }
 
        private IDictionary<string, string> ioHibernateProperties;
@@ -314,6 +318,10 @@ namespace Dalvatro.SYSADEX.Data
             info.AddValue("Type", itConnectionType, typeof(Type));
             info.AddValue("Separator", isSeparator);
             info.AddValue("DefProps", ioProperties);
+            info.AddValue("ParameterType", itDataParameter, typeof(Type));
+            info.AddValue("AdapterType", itAdapterType, typeof(Type));
+            info.AddValue("NamedParameters", ibNamedParameters);
+            info.AddValue("ParameterPrefix", isParameterPrefix);
         }
     }
 }

@@ -131,7 +131,7 @@ namespace Dalvatro.SYSADEX.Data
             if (aoSqlValue == null) throw new ArgumentNullException("aoSqlValue");
             if (!IsSqlType(aoSqlValue)) throw new ArgumentException(String.Format(Messages.CannotConvertToSqlAny, aoSqlValue.GetType().Name));
             ioSqlValue = aoSqlValue;
-            // Value is read once here; setting SqlValue later does not refresh Value.
+            // Value is read here, and again whenever SqlValue is set.
             if (IsNull) ioValue = null;
             else ioValue = ObjectUtils.ForceProperty(ioSqlValue, "Value");
         }
@@ -141,7 +141,11 @@ namespace Dalvatro.SYSADEX.Data
         public ValueType SqlValue
         {
             get { return ioSqlValue; }
-            set { ioSqlValue = value; }
+            set
+            {
+                ioSqlValue = value;
+                ioValue = IsNull ? null : ObjectUtils.ForceProperty(ioSqlValue, "Value");
+            }
         }
 
         public bool IsNull

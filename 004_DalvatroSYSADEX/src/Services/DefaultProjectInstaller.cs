@@ -42,8 +42,8 @@ namespace Dalvatro.SYSADEX.Services
                     if (installer is ServiceInstaller)
                     {
                         String serviceName = ((ServiceInstaller) installer).ServiceName;
-                        ServiceController controller = new ServiceController(serviceName);
-                        controller.Start();
+                        using (ServiceController controller = new ServiceController(serviceName))
+                            controller.Start();
                     }
                 }
             }
@@ -81,6 +81,7 @@ namespace Dalvatro.SYSADEX.Services
                         bStoped = false;
                 }
             } while (i <= 20 && !bStoped);
+            oControls.ForEach(c => c.Dispose());
 
             base.Uninstall(savedState);
         }

@@ -180,13 +180,13 @@ namespace Dalvatro.SYSADEX.Services
                 // get a handle to the SC Manager database.
                 IntPtr hSCM = OpenSCManager(null, null, SC_MANAGER_CREATE_SERVICE);
                 // A zero handle means OpenSCManager failed.
-                if (hSCM.ToInt32() != 0)
+                if (hSCM != IntPtr.Zero)
                 {
                     // create the service
                     IntPtr hSvc = CreateService(hSCM, svcName, svcDispName, SERVICE_ALL_ACCESS,
                         SERVICE_WIN32_OWN_PROCESS, SERVICE_AUTO_START, SERVICE_ERROR_NORMAL, svcPath,
                         null, 0, null, null, null);
-                    if (hSvc.ToInt32() == 0)
+                    if (hSvc == IntPtr.Zero)
                     {
                         CloseServiceHandle(hSCM);
                         return false;
@@ -195,8 +195,10 @@ namespace Dalvatro.SYSADEX.Services
 
                     // start the service 
                     int i = StartService(hSvc, 0, null);
+                    CloseServiceHandle(hSvc);
                     if (i == 0)
                     {
+                        CloseServiceHandle(hSCM);
                         return false;
                     }
 
@@ -227,12 +229,14 @@ namespace Dalvatro.SYSADEX.Services
             #endregion
 
             IntPtr hSCM = OpenSCManager(null, null, GENERIC_WRITE);
-            if (hSCM.ToInt32() != 0)
+            if (hSCM != IntPtr.Zero)
             {
                 IntPtr hSvc = OpenService(hSCM, svcName, DELETE);
-                if (hSvc.ToInt32() != 0)
+                if (hSvc != IntPtr.Zero)
                 {
                     int i = DeleteService(hSvc);
+                    // The service is deleted once its last handle is closed.
+                    CloseServiceHandle(hSvc);
                     if (i != 0)
                     {
                         CloseServiceHandle(hSCM);
@@ -241,6 +245,7 @@ namespace Dalvatro.SYSADEX.Services
                     CloseServiceHandle(hSCM);
                     return false;
                 }
+                CloseServiceHandle(hSCM);
                 return false;
             }
 

@@ -17,6 +17,7 @@ namespace Dalvatro.SYSADEX.Services
     public class WindowsServiceBase : ServiceBase, IServiceContext, IContext
     {
         private Timer ioTimer;
+        private bool ibPaused;
         private ILoggerRepository ioRepository;
         private ServiceSettings ioSettings;
 
@@ -156,11 +157,13 @@ namespace Dalvatro.SYSADEX.Services
                 HandleException(ex);
             }
 
+            ibPaused = false;
             StartTimer();
         }
 
         protected sealed override void OnPause()
         {
+            ibPaused = true;
             StopTimer();
 
             try
@@ -184,6 +187,7 @@ namespace Dalvatro.SYSADEX.Services
                 HandleException(ex);
             }
 
+            ibPaused = false;
             StartTimer();
         }
 
@@ -290,7 +294,7 @@ namespace Dalvatro.SYSADEX.Services
 
         /// <summary>
         /// Stops the timer while OnElapsed runs, so runs never overlap; the next interval counts
-        /// from the end of the run.
+        /// from the end of the run. A pause during the run leaves the timer stopped.
         /// </summary>
         private void ioTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -305,7 +309,8 @@ namespace Dalvatro.SYSADEX.Services
                 HandleException(ex);
             }
 
-            StartTimer();
+            if (!ibPaused)
+                StartTimer();
         }
 
         #endregion

@@ -28,13 +28,12 @@ namespace Dalvatro.SYSADEX.Util
         /// <param name="aoList">objeto do tipo generico parametrizado ao qual a lista de elementos separados por aoList será copiado.</param>
         public static void FromString(string asList, string asSep, IList aoList)
         {
-            // The loop stops when the separator is at index 0, so input such as ",a" ends up as
-            // the single item ",a". The cut skips one character, so a separator longer than one
-            // character leaves its tail in the next item.
-            for (int i = asList.IndexOf(asSep); i > 0; i = asList.IndexOf(asSep))
+            // A separator at index 0 gives an empty item, so ",a" gives "" and "a"; the cut skips
+            // the whole separator.
+            for (int i = asList.IndexOf(asSep); i >= 0; i = asList.IndexOf(asSep))
             {
                 string item = asList.Substring(0, i);
-                asList = asList.Substring(i + 1);
+                asList = asList.Substring(i + asSep.Length);
                 aoList.Add(item);
             }
 
@@ -272,8 +271,8 @@ namespace Dalvatro.SYSADEX.Util
 
             for (int i = 0; i < aoList1.Count; i++)
             {
-                // Throws NullReferenceException when an element of aoList1 is null.
-                if (!aoList1[i].Equals(aoList2[i]))
+                // Null elements are equal only to null elements.
+                if (!object.Equals(aoList1[i], aoList2[i]))
                     return false;
             }
 

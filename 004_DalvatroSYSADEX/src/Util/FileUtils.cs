@@ -311,9 +311,10 @@ namespace Dalvatro.SYSADEX.Util
                     }
                     catch (Exception loException)
                     {
-                        // Rethrowing here happens on the worker thread, not to the caller.
+                        // The caller has returned by now, and a throw on this worker thread would
+                        // end the process, so the failure is logged instead.
                         if (abThrowException)
-                            throw loException;
+                            Logger.Log(typeof(FileUtils)).Error(asPath, loException);
                     }
 
                 });

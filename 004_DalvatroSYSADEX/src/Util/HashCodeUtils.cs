@@ -117,9 +117,10 @@ namespace Dalvatro.SYSADEX.Util
         /// <param name="afValue">a <see cref="float"/> value to scramble into a hash code.</param>
         /// <returns>hash code shuffeled from value.</returns>
         public static int Hash(float afValue) {
-            // Convert.ToInt64 rounds to the nearest whole number, halves to even, so 1.6 and 2.4
-            // both hash like the long 2.
-            return Hash(HashCodeUtils.SEED, Convert.ToInt64(afValue));
+            // Math.Round rounds to the nearest whole number, halves to even, so 1.6 and 2.4 both
+            // hash like the long 2; NaN, the infinities and values past the long range hash like
+            // whatever long the unchecked cast gives them.
+            return Hash(HashCodeUtils.SEED, (long)Math.Round(afValue));
         }
 
         /// <summary>
@@ -129,7 +130,7 @@ namespace Dalvatro.SYSADEX.Util
         /// <param name="afValue">a <see cref="float"/> value to scramble into a hash code.</param>
         /// <returns>hash code composed from seed and value.</returns>
         public static int Hash(int aiSeed, float afValue) {
-            return Hash(aiSeed, Convert.ToInt64(afValue));
+            return Hash(aiSeed, (long)Math.Round(afValue));
         }
 
         /// <summary>
@@ -138,7 +139,7 @@ namespace Dalvatro.SYSADEX.Util
         /// <param name="adValue">a <see cref="double"/> value to scramble into a hash code.</param>
         /// <returns>hash code shuffeled from value.</returns>
         public static int Hash(double adValue) {
-            return Hash(HashCodeUtils.SEED, Convert.ToInt64(adValue));
+            return Hash(HashCodeUtils.SEED, (long)Math.Round(adValue));
         }
 
         /// <summary>
@@ -148,7 +149,7 @@ namespace Dalvatro.SYSADEX.Util
         /// <param name="adValue">a <see cref="double"/> value to scramble into a hash code.</param>
         /// <returns>hash code composed from seed and value.</returns>
         public static int Hash(int aiSeed, double adValue) {
-            return Hash(aiSeed, Convert.ToInt64(adValue));
+            return Hash(aiSeed, (long)Math.Round(adValue));
         }
 
 

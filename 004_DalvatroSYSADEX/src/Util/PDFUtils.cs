@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Dalvatro.SYSADEX.Common;
 using System.IO;
@@ -27,6 +28,8 @@ namespace Dalvatro.SYSADEX.Util
             int folha = 0;
             Image watermark = null;
             PdfReader reader = new PdfReader(asSourceFiles[folha].ToString());
+            // Every reader is closed once the document, which copies from them, is closed.
+            List<PdfReader> readers = new List<PdfReader> { reader };
             int count = reader.NumberOfPages;
             // The output starts with the first page size of the first source; each page then
             // resets its own size before NewPage.
@@ -77,12 +80,13 @@ namespace Dalvatro.SYSADEX.Util
 
                 if (folha < asSourceFiles.GetLength(0))
                 {
-                    // Readers for earlier files are replaced here without being closed.
                     reader = new PdfReader(asSourceFiles[folha].ToString());
+                    readers.Add(reader);
                     count = reader.NumberOfPages;
                 }
             }
             doc.Close();
+            readers.ForEach(r => r.Close());
         }
 
         public static void Concat(String asDestFileName, params Object[] asSourceFiles)
@@ -145,8 +149,14 @@ namespace Dalvatro.SYSADEX.Util
             try
             {
                 PdfReader reader = new PdfReader(asSourceFileName);
-                WritePDFAuthentication(reader, asTargetFileName, asHashCode, asReportValidateUrl, asTitle);
-                reader.Close();
+                try
+                {
+                    WritePDFAuthentication(reader, asTargetFileName, asHashCode, asReportValidateUrl, asTitle);
+                }
+                finally
+                {
+                    reader.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -160,8 +170,14 @@ namespace Dalvatro.SYSADEX.Util
             try
             {
                 PdfReader reader = new PdfReader(asSourceStream);
-                WritePDFAuthentication(reader, asTargetFileName, asHashCode, asReportValidateUrl, asTitle);
-                reader.Close();
+                try
+                {
+                    WritePDFAuthentication(reader, asTargetFileName, asHashCode, asReportValidateUrl, asTitle);
+                }
+                finally
+                {
+                    reader.Close();
+                }
             }
             catch (Exception ex)
             {

@@ -33,10 +33,12 @@ namespace Dalvatro.SYSADEX.Util
             {
                 try
                 {
-                    // Reads from the current position with one Read, which may return fewer bytes
-                    // than the length.
+                    // Reads from the current position until the array is full or the stream ends,
+                    // as one Read may return fewer bytes than asked.
                     lcOutput = new Byte[aoInput.Length];
-                    aoInput.Read(lcOutput, 0, lcOutput.Length);
+                    int liRead, liTotal = 0;
+                    while (liTotal < lcOutput.Length && (liRead = aoInput.Read(lcOutput, liTotal, lcOutput.Length - liTotal)) > 0)
+                        liTotal += liRead;
                 }
                 catch (Exception)
                 {
@@ -54,8 +56,8 @@ namespace Dalvatro.SYSADEX.Util
         public static List<String> LoadStringList(StreamReader aoReader)
         {
             List<string> loList = new List<string>();
-            // Stops at the first empty line as well as at end of stream.
-            for (String lsLine = aoReader.ReadLine(); !String.IsNullOrEmpty(lsLine); lsLine = aoReader.ReadLine())
+            // Reads to the end of the stream; an empty line is an empty entry.
+            for (String lsLine = aoReader.ReadLine(); lsLine != null; lsLine = aoReader.ReadLine())
             {
                 loList.Add(lsLine);
             }

@@ -337,8 +337,9 @@ namespace Dalvatro.SYSADEX.Util
                         if (lsSep != asSep) continue;
                     }
 
-                    // Check if the next char for the sourc is the equals sign
-                    if (asSource[0] == '=')
+                    // Check if the next char for the sourc is the equals sign (a key that ends
+                    // the text has none)
+                    if (asSource.StartsWith("="))
                     {
                         // The value runs up to the next separator, or to the end of the text when
                         // there is none, and it is trimmed.
@@ -402,7 +403,10 @@ namespace Dalvatro.SYSADEX.Util
                     // "MDS2=11;MDS=" + asKeyValue + ";".
                     string lsNextChar = Right(asSource,
                         asSource.Length - (liIndex + asKeyWord.Length)).Trim();
-                    if (Left(lsNextChar, 1) == "=")
+                    // The key must also start the text or follow a separator, so that "XMDS=1;"
+                    // is not taken for MDS.
+                    if (Left(lsNextChar, 1) == "=" &&
+                        (liIndex == 0 || asSource.Substring(0, liIndex).EndsWith(asSep)))
                     {
                         // Locate the assignment and the end of the current value
                         int liStart = asSource.IndexOf("=", liIndex + 1);
@@ -412,7 +416,7 @@ namespace Dalvatro.SYSADEX.Util
                         if (liEnd >= 0)
                             asSource = Left(asSource, liStart + 1) +
                                 asKeyValue + asSep +
-                                Right(asSource, asSource.Length - liEnd - 1);
+                                Right(asSource, asSource.Length - liEnd - asSep.Length);
                         else
                             asSource = Left(asSource, liStart + 1) + asKeyValue;
 
@@ -548,10 +552,10 @@ namespace Dalvatro.SYSADEX.Util
             string lsToken = null;
             if (asSource != null && asSep != null)
             {
-                // A separator at position 0 is treated like no separator at all: the whole
+                // A separator at position 0 gives an empty token; with no separator the whole
                 // remaining text becomes the token and the source is emptied.
                 int liPos = asSource.IndexOf(asSep);
-                if (liPos <= 0)
+                if (liPos < 0)
                 {
                     // No separator found or current character is a separator
                     lsToken = asSource;
@@ -560,9 +564,8 @@ namespace Dalvatro.SYSADEX.Util
                 else
                 {
                     lsToken = asSource.Substring(0, liPos);
-                    // Only one character past the token is removed from the source, so this step
-                    // assumes a single-character asSep.
-                    asSource = asSource.Substring(liPos + 1);
+                    // The whole separator past the token is removed from the source.
+                    asSource = asSource.Substring(liPos + asSep.Length);
                 }
             }
             return lsToken;
@@ -576,10 +579,10 @@ namespace Dalvatro.SYSADEX.Util
         // ******************************************************************
         public static string ColorToRGB(Color aoColor)
         {
-            // ToArgb puts alpha in the high byte. When alpha is nonzero the hex text has eight
-            // digits, and dropping the first two leaves RRGGBB. For example, opaque red gives
-            // "FFFF0000" and then "FF0000".
-            string lsRGB = string.Format("{0:X}", aoColor.ToArgb());
+            // ToArgb puts alpha in the high byte. The hex text is padded to eight digits, and
+            // dropping the first two leaves RRGGBB. For example, opaque red gives "FFFF0000" and
+            // then "FF0000".
+            string lsRGB = string.Format("{0:X8}", aoColor.ToArgb());
 
             // Remove the transparencent byte
             if (lsRGB.Length > 6)
@@ -697,6 +700,9 @@ namespace Dalvatro.SYSADEX.Util
 
                 // Skip all separators after the '=' char
                 liIndex = Skip(asText, asSepChars, liIndex + 1, 1);
+                // A last key with no '=' or no value after it is dropped
+                if (liIndex >= asText.Length)
+                    break;
 
                 // Check if the value is enclosied in quotes or single quotes
                 char lcCurrent = asText[liIndex];
@@ -864,9 +870,10 @@ namespace Dalvatro.SYSADEX.Util
         public static string Unquote(string asText)
         {
             // Only the first character is checked. When it is a quote, both the first and the last
-            // character are removed, whatever the last one is.
-            string lsText = asText.Substring(0, 1);
-            if (lsText == "\"" || lsText == "'")
+            // character are removed, whatever the last one is; an empty text or a lone quote is
+            // returned as it is.
+            string lsText = Left(asText, 1);
+            if (asText.Length > 1 && (lsText == "\"" || lsText == "'"))
                 asText = asText.Substring(1, asText.Length - 2);
             return asText;
         }
@@ -914,9 +921,10 @@ namespace Dalvatro.SYSADEX.Util
             }
 
             // Iterate inside the source string and count the occurrences
+            // An empty target is not counted.
             int liIncrement = asTarget.Length;
             int liCounter = 0;
-            int liIndex = asSource.IndexOf(asTarget);
+            int liIndex = liIncrement > 0 ? asSource.IndexOf(asTarget) : -1;
             while (liIndex >= 0)
             {
                 liCounter++;
@@ -1248,9 +1256,9 @@ namespace Dalvatro.SYSADEX.Util
 
             public int GetHashCode(string obj)
             {
-                // Hashing the invariant lower-case form makes strings that differ only in case
-                // land on the same hash, as a dictionary using this comparer requires.
-                return obj.ToLowerInvariant().GetHashCode();
+                // The hash comes from the same comparison that Equals makes, so strings that it
+                // finds equal land on the same hash, as a dictionary using this comparer requires.
+                return StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj);
             }
 
             #endregion

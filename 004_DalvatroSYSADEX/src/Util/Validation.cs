@@ -128,7 +128,8 @@ namespace Dalvatro.SYSADEX.Util
         cnpj = cnpj.Trim();
         cnpj = cnpj.Replace(".", "").Replace("-", "").Replace("/", "");
 
-        if (cnpj.Length != 14) return false;
+        // Only digits are accepted, and the all-zero number, whose check digits work out, is not.
+        if (cnpj.Length != 14 || !Regex.IsMatch(cnpj, "^[0-9]+$") || cnpj == new string('0', 14)) return false;
 
         novoCnpj = cnpj.Substring(0, 12);
 

@@ -46,6 +46,14 @@ namespace Dalvatro.SYSADEX.Windows.Forms
             ioSetupForm.Configure();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The reused form goes with the dialog.
+            if (disposing)
+                ioSetupForm.Dispose();
+            base.Dispose(disposing);
+        }
+
         protected override bool RunDialog(IntPtr aoHandle)
         {
             // Wraps the raw owner handle so the form can be shown modally over the window that
