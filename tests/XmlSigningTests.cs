@@ -110,10 +110,8 @@ namespace Tests
             Assert.Equal("DadosDiploma", signature.ParentNode.LocalName);
             Assert.Equal("#Dip1", signature.GetElementsByTagName("Reference", SignedXml.XmlDsigNamespaceUrl)[0].Attributes["URI"].Value);
             Assert.Equal(1, Count(signature, "SigningCertificate"));
-            Assert.Equal(0, Count(signature, "SignatureTimeStamp"));
-            Assert.Equal(1, Count(signature, "CertificateValues"));
-            Assert.Equal(1, Count(signature, "CRLRef"));
-            Assert.Equal(1, Count(signature, "EncapsulatedCRLValue"));
+            // Without a timestamp the signature stays as made, with no XL upgrade.
+            Assert.Equal(0, Count(signature, "UnsignedProperties"));
         }
 
         [Fact]
@@ -123,6 +121,9 @@ namespace Tests
             Assert.Equal(RC, Verify(SignFile(Diploma, "DadosDiploma", Timestamp()), out signature));
             Assert.Equal(1, Count(signature, "SignatureTimeStamp"));
             Assert.Equal(1, Count(signature, "SigAndRefsTimeStamp"));
+            Assert.Equal(1, Count(signature, "CertificateValues"));
+            Assert.Equal(1, Count(signature, "CRLRef"));
+            Assert.Equal(1, Count(signature, "EncapsulatedCRLValue"));
             Assert.Equal(2, ioTsa.Issued);
 
             XmlDocument whole = SignFile(Diploma, "", Timestamp());

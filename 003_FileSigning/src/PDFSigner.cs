@@ -28,19 +28,25 @@ namespace FileSigning {
             var chain = new List<Org.BouncyCastle.X509.X509Certificate> { bouncyCastleCertificate };
             // The reader always opens the source file and the stamper writes a new target, so the
             // source and target paths must differ.
-            using (PdfReader pdfReader = new PdfReader(sourceFile)) {
-                using (FileStream fileStream = new FileStream(targetFile, FileMode.Create)) {
-                    // Append mode is true, so earlier signatures stay valid, and the temporary
-                    // file keeps the whole document out of memory while it is signed.
-                    PdfStamper stamper = PdfStamper.CreateSignature(pdfReader, fileStream, '\0', Path.GetTempFileName(), true);
-                    CreateAppearance(stamper, certificate.GetNameInfo(X509NameType.SimpleName, false), pdfReader.NumberOfPages, subTitles, sourceFile);
-                    var tsaClient = CreateTSAClientForPDF(timestampInfo);
+            // The temporary file is deleted once the signing is over.
+            string tempFile = Path.GetTempFileName();
+            try {
+                using (PdfReader pdfReader = new PdfReader(sourceFile)) {
+                    using (FileStream fileStream = new FileStream(targetFile, FileMode.Create)) {
+                        // Append mode is true, so earlier signatures stay valid, and the temporary
+                        // file keeps the whole document out of memory while it is signed.
+                        PdfStamper stamper = PdfStamper.CreateSignature(pdfReader, fileStream, '\0', tempFile, true);
+                        CreateAppearance(stamper, certificate.GetNameInfo(X509NameType.SimpleName, false), pdfReader.NumberOfPages, subTitles, sourceFile);
+                        var tsaClient = CreateTSAClientForPDF(timestampInfo);
 
-                    // The estimated size of 50000 bytes is space reserved for the signature
-                    // container, including any timestamp token; if the container is larger,
-                    // signing fails.
-                    MakeSignature.SignDetached(stamper.SignatureAppearance, es, chain, null, null, tsaClient, 50000, CryptoStandard.CADES);
+                        // The estimated size of 50000 bytes is space reserved for the signature
+                        // container, including any timestamp token; if the container is larger,
+                        // signing fails.
+                        MakeSignature.SignDetached(stamper.SignatureAppearance, es, chain, null, null, tsaClient, 50000, CryptoStandard.CADES);
+                    }
                 }
+            } finally {
+                File.Delete(tempFile);
             }
         }
 
@@ -141,13 +147,14 @@ namespace FileSigning {
 
         /// <summary>
         /// Opens its own reader on the file, separate from the one used for signing, and returns
-        /// the names of existing signature fields.
+        /// the names of existing signature fields; the reader is closed before it returns.
         /// </summary>
         private static List<string> GetSignatures(string pdfFile) {
             PdfReader reader = new PdfReader(pdfFile);
             AcroFields af = reader.AcroFields;
             var item = af.GetFieldItem("Signature1");
             var names = af.GetSignatureNames();
+            reader.Close();
 
             return names;
         }

@@ -46,6 +46,13 @@ namespace FileSigning {
                 }
             }
 
+            // The RB policy has no timestamp, and the XL profile needs timestamps: the signature is
+            // saved as it is.
+            if (timestampInfo == null) {
+                xadesSignatureDocument.Save(targetFile);
+                return;
+            }
+
             // Upgrade the signature to XAdES-X-L profile.
             var upgradeParameters = new UpgradeParameters();
             // Without a timestamp client, the upgrader has no source for the timestamps that the
@@ -130,12 +137,13 @@ namespace FileSigning {
                 PolicyUri = policyUri
             };
 
-            // With a tag given, SignatureDestination below places the signature inside the chosen
-            // element instead.
+            // With a tag given, the signature is enveloped instead: SignatureDestination below
+            // places it inside the chosen element.
             parameters.SignaturePackaging = SignaturePackaging.ENVELOPING;
 
 
             if (!string.IsNullOrEmpty(tagName)) {
+                parameters.SignaturePackaging = SignaturePackaging.ENVELOPED;
                 XmlDocument doc = new XmlDocument();
                 // A null resolver stops external entities and DTDs from being fetched while the
                 // document loads.

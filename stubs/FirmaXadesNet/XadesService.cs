@@ -36,8 +36,8 @@ namespace FirmaXadesNet
         internal const string XadesNamespace = "http://uri.etsi.org/01903/v1.3.2#";
 
         /// <summary>
-        /// Signs the element whose id the parameters name, placing the signature inside the
-        /// destination element; without an id, the signature envelops the whole document.
+        /// ENVELOPED: signs the element whose id the parameters name, placing the signature inside
+        /// the destination element. ENVELOPING: the signature envelops the whole document.
         /// </summary>
         public SignatureDocument Sign(Stream input, SignatureParameters parameters)
         {
@@ -79,7 +79,7 @@ namespace FirmaXadesNet
 
             Reference content;
             XmlElement destination = null;
-            if (!string.IsNullOrEmpty(parameters.ElementIdToSign))
+            if (parameters.SignaturePackaging == SignaturePackaging.ENVELOPED)
             {
                 content = new Reference("#" + parameters.ElementIdToSign);
                 content.AddTransform(new XmlDsigEnvelopedSignatureTransform());
