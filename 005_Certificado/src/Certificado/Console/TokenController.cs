@@ -38,30 +38,36 @@ namespace Certificado.Console
         private IEnumerable<CertificateItem> RetrieveCerts()
         {
 
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadOnly);
-            return store
-                .Certificates
-                .Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false)
-                .ToList()
-                .Where(c => c.HasPrivateKey)
-                .Select(c => new CertificateItem()
-                {
-                    code = c.SerialNumber,
-                    description = c.GetNameInfo(X509NameType.SimpleName, false)
-                });
+            // The list is made before the store is closed.
+            using (X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                return store
+                    .Certificates
+                    .Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false)
+                    .ToList()
+                    .Where(c => c.HasPrivateKey)
+                    .Select(c => new CertificateItem()
+                    {
+                        code = c.SerialNumber,
+                        description = c.GetNameInfo(X509NameType.SimpleName, false)
+                    })
+                    .ToList();
+            }
         }
 
         private X509Certificate2 GetCertBySerial(string serialNumber)
         {
 
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadOnly);
-            return store
-                .Certificates
-                .Find(X509FindType.FindBySerialNumber, serialNumber, false)
-                .ToList()
-                .FirstOrDefault();
+            using (X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                return store
+                    .Certificates
+                    .Find(X509FindType.FindBySerialNumber, serialNumber, false)
+                    .ToList()
+                    .FirstOrDefault();
+            }
         }
 
         public void SelectFile(string clientId)
@@ -214,6 +220,8 @@ namespace Certificado.Console
                 tagNameUsed += "PorDecisaoJudicial";
 
             SignFile(clientId, fileUrl, tagNameUsed, certId, uploadHandler, file.fileId, publicUploadKey, subTitles, useTimestamp ? timestampInfo : null);
+            // the downloaded file is not kept (a failing one was copied to the logs)
+            File.Delete(fileUrl);
         }
 
         protected void SendFile(string clientId, string signedFile, string uploadHandler, string publicKey, string docId)

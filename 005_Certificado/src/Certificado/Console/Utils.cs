@@ -38,7 +38,7 @@ namespace Certificado.Console
                 string fileName = new FileInfo(filePath).Name;
                 string destFile = logFolder + "\\" + fileName;
 
-                File.Copy(filePath, destFile);
+                File.Copy(filePath, destFile, true);
             }
             catch { }
         }

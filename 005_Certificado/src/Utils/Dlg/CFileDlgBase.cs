@@ -77,6 +77,7 @@ namespace Utils.Dlg
 
                     if (dlgRes == DialogResult.OK)
                         FilePath = dlg.FileName;
+                    dlg.Dispose();
                 });
             try
             {
@@ -126,6 +127,7 @@ namespace Utils.Dlg
 
                     if (dlgRes == DialogResult.OK)
                         FilePath = dlg.FileName;
+                    dlg.Dispose();
                 });
             try
             {
