@@ -61,7 +61,7 @@ namespace Certificado.Tokens
 
         /// <summary>
         /// Returns an empty list when no driver loads, no token is present, or the driver lookup
-        /// fails. Token items are built only as the result is enumerated.
+        /// or reading a token fails. Token items are built before the method returns.
         /// </summary>
         public static IEnumerable<TokenItem> GetTokens()
         {
@@ -114,7 +114,7 @@ namespace Certificado.Tokens
                     }
 
                     return tokenItem;
-                });
+                }).ToList();
             }
             catch
             {
