@@ -14,8 +14,8 @@ using Dalvatro.SYSADEX.Common;
 
 namespace FileSigning {
     /// <summary>
-    /// Signs XML with the XAdES policies of the Brazilian infrastructure and then upgrades the
-    /// signature to XAdES-X-L with revocation lists.
+    /// Signs XML with the XAdES policies of the Brazilian infrastructure and, when it is
+    /// timestamped, upgrades the signature to XAdES-X-L with revocation lists.
     /// </summary>
     public class XmlSigner {
         /// <summary>
