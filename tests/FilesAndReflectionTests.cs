@@ -35,6 +35,13 @@ namespace Tests
             Assert.Equal(Path.Combine(dir, "a.txt"), FileUtils.FindFile("a.txt", "/nowhere" + Path.PathSeparator + dir));
             Assert.Null(FileUtils.FindFile("b.txt", dir));
 
+            // A file that cannot be deleted: the delayed delete logs the failure, and the process goes on.
+            var log = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(log);
+            FileUtils.DelayedDeleteFile("/proc/self/status", 10, true);
+            for (int i = 0; i < 100 && log.GetEvents().Length == 0; i++) System.Threading.Thread.Sleep(20);
+            Assert.Contains(log.GetEvents(), e => e.Level == log4net.Core.Level.Error && (string)e.MessageObject == "/proc/self/status");
+
             byte[] packed = StreamUtils.Compress(new MemoryStream(Encoding.UTF8.GetBytes("documento assinado")));
             Assert.Equal("documento assinado", new StreamReader(StreamUtils.Decompress(packed)).ReadToEnd());
 
