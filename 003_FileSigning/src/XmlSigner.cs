@@ -55,11 +55,9 @@ namespace FileSigning {
 
             // Upgrade the signature to XAdES-X-L profile.
             var upgradeParameters = new UpgradeParameters();
-            // Without a timestamp client, the upgrader has no source for the timestamps that the
-            // XL profile needs.
-            if (timestampInfo != null) {
-                upgradeParameters.TimeStampClient = CreateTSAClient(timestampInfo);
-            }
+            // The timestamp client is the upgrader's source for the timestamps that the XL profile
+            // needs.
+            upgradeParameters.TimeStampClient = CreateTSAClient(timestampInfo);
             upgradeParameters.DigestMethod = DigestMethod.SHA256;
             // Revocation lists from every certificate in the chain are embedded, so each issuer's
             // list must be reachable when this runs.

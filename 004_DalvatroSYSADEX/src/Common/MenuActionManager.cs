@@ -261,7 +261,8 @@ namespace Dalvatro.SYSADEX.Common
                     if (DropDownItems.Count > 0)
                     {
                         ioContextMenu = new Hashtable();
-                        ioOwner.GetDropDownItems(ioToolItem).Clear();
+                        ToolStripItemCollection loCopies = ioOwner.GetDropDownItems(ioToolItem);
+                        loCopies.Clear();
                         CopyItems(ioItem, ioToolItem);
                         if (ioToolItem is ToolStripSplitButton)
                         {
@@ -269,11 +270,8 @@ namespace Dalvatro.SYSADEX.Common
                             ((ToolStripSplitButton)ioToolItem).ButtonClick += new EventHandler(ToolItemButtonClick);
                             // The first copied child sets the split button's starting text, image
                             // and help. If a filter dropped every child, the button keeps its own.
-                            if (ioOwner.GetDropDownItems(ioToolItem).Count > 0)
-                            {
-                                ToolStripItem loItem = ioOwner.GetDropDownItems(ioToolItem)[0];
-                                OnSplitButtonChangeText((MenuActionItem)ioContextMenu[loItem]);
-                            }
+                            if (loCopies.Count > 0)
+                                OnSplitButtonChangeText((MenuActionItem)ioContextMenu[loCopies[0]]);
                         }
                     }
                 }

@@ -810,7 +810,7 @@ namespace Dalvatro.SYSADEX.Data
 			// The query's own FROM is the first whole word FROM outside parentheses, so a column
 			// such as date_from or a subquery in the select list is passed over.
 			Match loFrom = Regex.Match(asSql, @"\bFROM\b", RegexOptions.IgnoreCase);
-			while (loFrom.Success && asSql.Take(loFrom.Index).Count(c => c == '(') != asSql.Take(loFrom.Index).Count(c => c == ')'))
+			while (loFrom.Success && asSql.Take(loFrom.Index).Sum(c => c == '(' ? 1 : c == ')' ? -1 : 0) != 0)
 				loFrom = loFrom.NextMatch();
 			int liIndex = loFrom.Success ? loFrom.Index : -1;
 			if (liIndex < 0)

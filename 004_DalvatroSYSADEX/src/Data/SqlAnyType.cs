@@ -130,10 +130,8 @@ namespace Dalvatro.SYSADEX.Data
         {
             if (aoSqlValue == null) throw new ArgumentNullException("aoSqlValue");
             if (!IsSqlType(aoSqlValue)) throw new ArgumentException(String.Format(Messages.CannotConvertToSqlAny, aoSqlValue.GetType().Name));
-            ioSqlValue = aoSqlValue;
-            // Value is read here, and again whenever SqlValue is set.
-            if (IsNull) ioValue = null;
-            else ioValue = ObjectUtils.ForceProperty(ioSqlValue, "Value");
+            // The setter reads Value from it, here and whenever SqlValue is set again.
+            SqlValue = aoSqlValue;
         }
 
         private Object ioValue;
