@@ -15,8 +15,7 @@ namespace Certificado.Tokens
             var enumerator = collection.GetEnumerator();
             while (enumerator.MoveNext())
             {
-                var cert = enumerator.Current;
-                list.Add(cert);
+                list.Add(enumerator.Current);
             }
 
             return list;

@@ -38,7 +38,7 @@ namespace Certificado.Tokens
         private static Pkcs11Explorer CreateExplorer()
         {
             try
-             {
+            {
                 _pkcs11Library = SAFESIGN_READER;
                 return new Pkcs11Explorer(_pkcs11Library);
             }
@@ -74,7 +74,7 @@ namespace Certificado.Tokens
                 // An empty token list returns early, so no token objects are queried.
                 if (allTokens.Count == 0) return new List<TokenItem>();
 
-                return allTokens.Select<Token, TokenItem>(t =>
+                return allTokens.Select(t =>
                 {
                     List<PrivateKey> privateKeys = null;
 
@@ -83,10 +83,7 @@ namespace Certificado.Tokens
                     pkcs11.GetTokenObjects(t, false, string.Empty, out privateKeys, out certificates);
 
                     X509Certificate2Collection cryptographicCertificates = new X509Certificate2Collection();
-                    cryptographicCertificates.AddRange(certificates.Select(c =>
-                        {
-                            return CertUtils.ToDotNetObject(c.Data);
-                        }).ToArray());
+                    cryptographicCertificates.AddRange(certificates.Select(c => CertUtils.ToDotNetObject(c.Data)).ToArray());
 
                     // The true flag keeps only certificates that pass validation and carry the
                     // digital-signature key usage. Only the first match is reported.
