@@ -64,9 +64,7 @@ namespace FileSigning {
             if (string.IsNullOrEmpty(timestampInfo.userName)) {
                 client = new TSAClientBouncyCastle(timestampInfo.serviceUrl);
             } else {
-                var username = timestampInfo.userName;
-                var password = "";
-                client = new TSAClientBouncyCastle(timestampInfo.serviceUrl, username, password);
+                client = new TSAClientBouncyCastle(timestampInfo.serviceUrl, timestampInfo.userName, "");
             }
             return client;
         }
@@ -82,8 +80,8 @@ namespace FileSigning {
         private static void CreateAppearance(PdfStamper stamper, string name, int pageNumber, string[] subTitles, string inputPDF) {
             // Counts the signatures already in the source file, so each new field gets a unique
             // name such as Sign-Field-2, and each new block sits higher on the page.
-            var assiantures = GetSignatures(inputPDF);
-            var n = assiantures.Count();
+            var signatures = GetSignatures(inputPDF);
+            var n = signatures.Count();
             var fieldName = $"Sign-Field-{n}";
             var appearance = stamper.SignatureAppearance;
 
@@ -106,8 +104,8 @@ namespace FileSigning {
 
 
             var layer = appearance.GetLayer(2);
-            var text = new Font();
-            text.Size = 8;
+            var font = new Font();
+            font.Size = 8;
 
             var table = new PdfPTable(1);
             table.DefaultCell.Border = Rectangle.NO_BORDER;
@@ -118,31 +116,31 @@ namespace FileSigning {
             // uses the local clock only; the two can differ.
             DateTime now = Utils.GetWebTime();
 
-            PdfPCell cell = new PdfPCell(new Phrase("Assinado de forma digital em " + now.ToString("dd/MM/yyyy") + ", às " + now.ToString("HH:mm:ss") + " ", text));
+            PdfPCell cell = new PdfPCell(new Phrase("Assinado de forma digital em " + now.ToString("dd/MM/yyyy") + ", às " + now.ToString("HH:mm:ss") + " ", font));
             cell.Border = Rectangle.NO_BORDER;
             table.AddCell(cell);
 
-            var font2 = new Font();
-            font2.Size = 8;
-            font2.SetStyle("bold");
-            cell = new PdfPCell(new Phrase(name, font2));
+            var boldFont = new Font();
+            boldFont.Size = 8;
+            boldFont.SetStyle("bold");
+            cell = new PdfPCell(new Phrase(name, boldFont));
             cell.Border = Rectangle.NO_BORDER;
             cell.PaddingRight = 0;
             table.AddCell(cell);
 
             foreach (var subtitle in subTitles) {
-                cell = new PdfPCell(new Phrase(subtitle, text));
+                cell = new PdfPCell(new Phrase(subtitle, font));
                 cell.Border = Rectangle.NO_BORDER;
                 table.AddCell(cell);
             }
 
             // Text is laid out from the bottom-left of the appearance box with a leading of 15
             // points; rows that do not fit in the box are dropped.
-            var cTextoLoteria = new ColumnText(layer);
-            cTextoLoteria.Alignment = Element.ALIGN_CENTER;
-            cTextoLoteria.SetSimpleColumn(0, 0, rect.Width, rect.Height, 15, Element.ALIGN_LEFT);
-            cTextoLoteria.AddElement(table);
-            cTextoLoteria.Go();
+            var columnText = new ColumnText(layer);
+            columnText.Alignment = Element.ALIGN_CENTER;
+            columnText.SetSimpleColumn(0, 0, rect.Width, rect.Height, 15, Element.ALIGN_LEFT);
+            columnText.AddElement(table);
+            columnText.Go();
         }
 
         /// <summary>
@@ -152,7 +150,6 @@ namespace FileSigning {
         private static List<string> GetSignatures(string pdfFile) {
             PdfReader reader = new PdfReader(pdfFile);
             AcroFields af = reader.AcroFields;
-            var item = af.GetFieldItem("Signature1");
             var names = af.GetSignatureNames();
             reader.Close();
 

@@ -84,10 +84,6 @@ namespace FileSigning {
         /// <param name="sourceFile">Arquivo assinado</param>
         /// <returns>SignatureDocument</returns>
         private static SignatureDocument GetDocToCoSign(string sourceFile) {
-            // This object is never returned; the method returns the last loaded signature, or null
-            // if loading fails.
-            SignatureDocument signDoc = new SignatureDocument();
-
             XadesService xadesService = new XadesService();
             using (FileStream signFile = new FileStream(sourceFile, FileMode.Open)) {
                 try {
@@ -171,14 +167,12 @@ namespace FileSigning {
             }
             ITimeStampClient client;
             var username = timestampInfo.userName;
-            var password = "";
             // With no password, the remote client is used with an empty password; otherwise the
             // stored value is deserialized first.
             if (string.IsNullOrEmpty(timestampInfo.password)) {
                 client = new RemoteTimeStampClient(timestampInfo.serviceUrl, username, "");
             } else {
-
-                password = Password.Deserialize(timestampInfo.password).Text;
+                var password = Password.Deserialize(timestampInfo.password).Text;
                 client = new TimeStampClient(timestampInfo.serviceUrl, username, password);
             }
             return client;

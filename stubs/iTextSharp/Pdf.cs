@@ -42,22 +42,8 @@ namespace iTextSharp.text.pdf
 
         internal AcroFields(RP.AcroFields inner) { _inner = inner; }
 
-        /// <summary>The field of that name, or null.</summary>
-        public Item GetFieldItem(string name)
-        {
-            var item = _inner.GetFieldItem(name);
-            return item == null ? null : new Item(item);
-        }
-
         /// <summary>The names of the signed signature fields.</summary>
         public List<string> GetSignatureNames() { return _inner.GetSignatureNames().ToList(); }
-
-        public class Item
-        {
-            internal readonly RP.AcroFields.Item Inner;
-
-            internal Item(RP.AcroFields.Item inner) { Inner = inner; }
-        }
     }
 
     public class PdfStamper
