@@ -31,14 +31,14 @@ namespace Utils.Dlg
         #endregion WIN32 API
 
         #region PROPERTIES --------------------------------------------------------
-        static ForegroundWindow obj;
+        static ForegroundWindow currentWindow;
         public static ForegroundWindow CurrentWindow
         {
             get
             {
-                if (obj == null)
-                    obj = new ForegroundWindow();
-                return obj;
+                if (currentWindow == null)
+                    currentWindow = new ForegroundWindow();
+                return currentWindow;
             }
         }
         public System.IntPtr Handle

@@ -154,13 +154,13 @@ namespace Certificado.Console
         private void ReplaceNewLines(string sourceFile)
         {
             //carrega as linhas do arquivo
-            string lines = File.ReadAllText(sourceFile);
+            string text = File.ReadAllText(sourceFile);
 
-            if (lines.Contains("<DocumentacaoAcademicaRegistro"))
+            if (text.Contains("<DocumentacaoAcademicaRegistro"))
             {
-                var myString = lines.Replace(Environment.NewLine, "");
-                myString = myString.Replace("\n", "");
-                File.WriteAllText(sourceFile, myString);
+                var singleLine = text.Replace(Environment.NewLine, "");
+                singleLine = singleLine.Replace("\n", "");
+                File.WriteAllText(sourceFile, singleLine);
                 
             }
 
@@ -171,7 +171,7 @@ namespace Certificado.Console
          */
         public void SignRemoteFile(string clientId, FileToSign file, string certId, string pin, string uploadHandler, string publicUploadKey, string[] subTitles, TimestampInfo timestampInfo)
         {
-            string fileUrl = "";
+            string localFile = "";
             string fileExt = GetFileExtensionFromUrl(file.url);
             if (string.IsNullOrEmpty(fileExt))
                 fileExt = "pdf";
@@ -179,8 +179,8 @@ namespace Certificado.Console
             try
             {
                 WebClient webClient = new WebClient();
-                fileUrl = Path.GetTempPath() + Path.GetRandomFileName() + "." + fileExt;
-                webClient.DownloadFile(file.url, fileUrl);
+                localFile = Path.GetTempPath() + Path.GetRandomFileName() + "." + fileExt;
+                webClient.DownloadFile(file.url, localFile);
             }
             catch (Exception ex)
             {
@@ -216,12 +216,12 @@ namespace Certificado.Console
              * o ProcessoDecisao nos cálculos do hash
              */
             if (tagNameUsed.ToLower().StartsWith("dadosdiploma") &&
-                File.ReadAllText(fileUrl).Contains("<DadosDiplomaPorDecisaoJudicial"))
+                File.ReadAllText(localFile).Contains("<DadosDiplomaPorDecisaoJudicial"))
                 tagNameUsed += "PorDecisaoJudicial";
 
-            SignFile(clientId, fileUrl, tagNameUsed, certId, uploadHandler, file.fileId, publicUploadKey, subTitles, useTimestamp ? timestampInfo : null);
+            SignFile(clientId, localFile, tagNameUsed, certId, uploadHandler, file.fileId, publicUploadKey, subTitles, useTimestamp ? timestampInfo : null);
             // the downloaded file is not kept (a failing one was copied to the logs)
-            File.Delete(fileUrl);
+            File.Delete(localFile);
         }
 
         protected void SendFile(string clientId, string signedFile, string uploadHandler, string publicKey, string docId)
