@@ -114,15 +114,15 @@ namespace Dalvatro.SYSADEX.Common
             // Compares the resolved value, which already falls back to the default, with the
             // default itself. A null current value is never counted as modified, even when the
             // default is not null.
-            object llngiCurrentValue = this[lsKey];
-            object lioDefaultValue = Defaults[lsKey];
-            if ((llngiCurrentValue == null && lioDefaultValue != null) ||
-                (llngiCurrentValue == null && lioDefaultValue == null))
+            object loCurrentValue = this[lsKey];
+            object loDefaultValue = Defaults[lsKey];
+            if ((loCurrentValue == null && loDefaultValue != null) ||
+                (loCurrentValue == null && loDefaultValue == null))
                 return false;
-            else if (llngiCurrentValue != null && lioDefaultValue == null)
+            else if (loCurrentValue != null && loDefaultValue == null)
                 return true;
             // not equal is IsModified
-            return (!llngiCurrentValue.Equals(lioDefaultValue));
+            return (!loCurrentValue.Equals(loDefaultValue));
         }
 
 

@@ -195,15 +195,15 @@ namespace Dalvatro.SYSADEX.Data
 		/// <summary>
 		/// Registers a DBMS Information object and adds it to the list
 		/// </summary>
-		/// <param name="ioInfo">DBMS to be registerd</param>
-		public static void RegisterDBMS(DBMSInfo ioInfo)
+		/// <param name="aoInfo">DBMS to be registerd</param>
+		public static void RegisterDBMS(DBMSInfo aoInfo)
 		{
 			// Lazy creation lets this work even when it is reached during the static constructor.
 			if (soDBMSList == null)
 				soDBMSList = new Hashtable();
 			// Hashtable.Add throws ArgumentException on a duplicate name, so a DBMS can be
 			// registered only once per process.
-			soDBMSList.Add(ioInfo.Name, ioInfo);
+			soDBMSList.Add(aoInfo.Name, aoInfo);
 		}
 		#endregion
 
@@ -802,9 +802,9 @@ namespace Dalvatro.SYSADEX.Data
 		/// Counts the number of records returned by a SQL query
 		/// </summary>
 		/// <param name="asSql">Sql Query</param>
-		/// <param name="loParams">Parameters for the SQL Query</param>
+		/// <param name="aoParams">Parameters for the SQL Query</param>
 		/// <returns>Count of records returned</returns>
-		public int CountSql(string asSql, params IDataParameter[] loParams)
+		public int CountSql(string asSql, params IDataParameter[] aoParams)
 		{
 			//Remove the ORDER BY clause
 			// The query's own FROM is the first whole word FROM outside parentheses, so a column
@@ -831,7 +831,7 @@ namespace Dalvatro.SYSADEX.Data
 			// of the string
 			//set loTotal to the value returned by the
 			//select
-			if (SelectInto(lsSql, loParams, out liTotal))
+			if (SelectInto(lsSql, aoParams, out liTotal))
 				return liTotal;
 			//return loTotal
 			else
@@ -1194,7 +1194,7 @@ namespace Dalvatro.SYSADEX.Data
 			{
 				// Reports closed only after Dispose has nulled the inner reader. Closing the inner
 				// reader directly does not change this.
-				get { return ioReader == null;; }
+				get { return ioReader == null; }
 			}
 
 			public bool NextResult()
@@ -1467,10 +1467,10 @@ namespace Dalvatro.SYSADEX.Data
 						return this.ConnectionString;
 
 					// Builds a WMI path on the local machine name under the namespace found above.
-					string RemoteNameCpace = string.Format(@"\\{0}\{1}\{2}", System.Environment.MachineName, root_namespace, NamespaceName);
+					string RemoteNamespace = string.Format(@"\\{0}\{1}\{2}", System.Environment.MachineName, root_namespace, NamespaceName);
 
-					var aliasClass = new ManagementScope(RemoteNameCpace);
-					var manageClass = new ManagementClass(aliasClass, new ManagementPath("SqlServerAlias"), null);
+					var remoteScope = new ManagementScope(RemoteNamespace);
+					var manageClass = new ManagementClass(remoteScope, new ManagementPath("SqlServerAlias"), null);
 
 					manageClass.Get();
 					foreach (ManagementObject oInst in manageClass.GetInstances())

@@ -53,7 +53,7 @@ namespace Dalvatro.SYSADEX.Services
         {
             int i = 0;
             List<ServiceController> oControls = new List<ServiceController>();
-            bool bStoped=false;
+            bool bStopped=false;
 
             foreach (Installer installer in Installers)
             {
@@ -71,16 +71,16 @@ namespace Dalvatro.SYSADEX.Services
             // uninstalls whether or not they stopped.
             do
             {
-                bStoped = true;
+                bStopped = true;
                 i++;
                 Thread.Sleep(400);
                 foreach (ServiceController controller in oControls)
                 {
                     controller.Refresh();
                     if (controller.Status != ServiceControllerStatus.Stopped)
-                        bStoped = false;
+                        bStopped = false;
                 }
-            } while (i <= 20 && !bStoped);
+            } while (i <= 20 && !bStopped);
             oControls.ForEach(c => c.Dispose());
 
             base.Uninstall(savedState);

@@ -160,14 +160,14 @@ namespace Dalvatro.SYSADEX.Util
             if (asDelim.Length >= 1)
                 loBuffer.Append(asDelim[0]);
 
-            foreach (DictionaryEntry lI in aoList)
+            foreach (DictionaryEntry loEntry in aoList)
             {
                 // Skips entries whose key text starts with asExclude. An empty or null asExclude
                 // excludes nothing.
-                if (!StringUtils.IsEmpty(asExclude) && lI.Key.ToString().StartsWith(asExclude))
+                if (!StringUtils.IsEmpty(asExclude) && loEntry.Key.ToString().StartsWith(asExclude))
                     continue;
 
-                loBuffer.Append(string.Format("{0}={1}", lI.Key, GetValue(lI.Value, asSep, asDelim)));
+                loBuffer.Append(string.Format("{0}={1}", loEntry.Key, GetValue(loEntry.Value, asSep, asDelim)));
                 loBuffer.Append(asSep);
             }
 

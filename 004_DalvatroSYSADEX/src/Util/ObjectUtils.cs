@@ -299,9 +299,9 @@ namespace Dalvatro.SYSADEX.Util
             {
                 if (typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(i => i.CanWrite).Select(t => t.Name).Contains(p.Name))
                 {
-                    PropertyInfo nMyToPropInfo = typeof(T).GetProperty(p.Name);
+                    PropertyInfo loToPropInfo = typeof(T).GetProperty(p.Name);
                     // Values are assigned as they are, so differing property types throw.
-                    nMyToPropInfo.SetValue(loTo, p.GetValue(aoFrom, null), null);
+                    loToPropInfo.SetValue(loTo, p.GetValue(aoFrom, null), null);
                 }
             });
 

@@ -841,22 +841,22 @@ namespace Dalvatro.SYSADEX.Util
             // "(a(b))" from 0 returns 5, the matching ')'. When there is no match, Length is
             // returned.
             int nestingLevel = 1;
-            int lmbStart = aiStart;
+            int liPos = aiStart;
             int liLimit = asText.Length;
-            char lcCur = asText[lmbStart];
-            if (lcCur == acOpenChar) lmbStart++;
-            while (lmbStart < liLimit)
+            char lcCur = asText[liPos];
+            if (lcCur == acOpenChar) liPos++;
+            while (liPos < liLimit)
             {
-                lcCur = asText[lmbStart];
+                lcCur = asText[liPos];
                 if (lcCur == acOpenChar)
                     nestingLevel++;
                 if (lcCur == acCloseChar)
                     nestingLevel--;
                 if (nestingLevel == 0)
                     break;
-                lmbStart += aiStep;
+                liPos += aiStep;
             }
-            return lmbStart;
+            return liPos;
         }
 
         // ******************************************************************

@@ -234,17 +234,17 @@ namespace Dalvatro.SYSADEX.Common.Mail
             if (loDBMS == null)
                 throw new ConnectionException("DBMS não definido!");
 
-            string liZoeira = "Database={0};"+
+            string lsConnectionString = "Database={0};"+
                               "User Id={1};"+
                               "Provider=sqloledb;"+
                               "Data Source={2};"+
                               "Password={3}";
-            liZoeira = string.Format(liZoeira, "master", asUserId, asServer, asPassWord);
+            lsConnectionString = string.Format(lsConnectionString, "master", asUserId, asServer, asPassWord);
 
             ioConnection = new Connection(loDBMS);
 
             string[] lasProperties = null;
-            StringUtils.ParseToArray(ref lasProperties, liZoeira, ";");
+            StringUtils.ParseToArray(ref lasProperties, lsConnectionString, ";");
 
             PropertyList loProperties = new PropertyList(lasProperties);
 
