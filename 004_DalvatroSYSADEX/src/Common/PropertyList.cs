@@ -109,13 +109,13 @@ namespace Dalvatro.SYSADEX.Common
         /// <summary>
         /// Returns true if element has been modified.
         /// </summary>
-        public bool IsModified(string lsKey)
+        public bool IsModified(string asKey)
         {
             // Compares the resolved value, which already falls back to the default, with the
             // default itself. A null current value is never counted as modified, even when the
             // default is not null.
-            object loCurrentValue = this[lsKey];
-            object loDefaultValue = Defaults[lsKey];
+            object loCurrentValue = this[asKey];
+            object loDefaultValue = Defaults[asKey];
             if ((loCurrentValue == null && loDefaultValue != null) ||
                 (loCurrentValue == null && loDefaultValue == null))
                 return false;
@@ -1287,7 +1287,7 @@ namespace Dalvatro.SYSADEX.Common
 
             public double this[string asKey]
             {
-                get { return (double)GetValue(asKey); }
+                get { return GetValue(asKey); }
                 set { ioOwner[asKey] = value; }
             }
         }

@@ -146,9 +146,9 @@ namespace Dalvatro.SYSADEX.Common
             {
                 Save( loStream );
 
-                using ( StreamWriter lostream = new StreamWriter( asFileName, false, Encoding.UTF8 ) )
+                using ( StreamWriter loWriter = new StreamWriter( asFileName, false, Encoding.UTF8 ) )
                 {
-                    lostream.Write( loStream.ToString() );
+                    loWriter.Write( loStream.ToString() );
                 }
             }
         }
@@ -201,9 +201,9 @@ namespace Dalvatro.SYSADEX.Common
         /// 
         public void Load( string asFileName )
         {
-            using ( StreamReader lostream = new StreamReader( asFileName ) )
+            using ( StreamReader loReader = new StreamReader( asFileName ) )
             {
-                Load( lostream );
+                Load( loReader );
             }
         }
 
@@ -281,9 +281,9 @@ namespace Dalvatro.SYSADEX.Common
 
             if ( loStream != null )
             {
-                using ( StreamReader lostream = new StreamReader( loStream, aoEncoding ) )
+                using ( StreamReader loReader = new StreamReader( loStream, aoEncoding ) )
                 {
-                    Load( lostream );
+                    Load( loReader );
                 }
                 return true;
             }
@@ -300,9 +300,9 @@ namespace Dalvatro.SYSADEX.Common
         /// 
         public void Load( Stream aoStream, Encoding aoEncoding )
         {
-            using ( StreamReader lostream = new StreamReader( aoStream, aoEncoding ) )
+            using ( StreamReader loReader = new StreamReader( aoStream, aoEncoding ) )
             {
-                Load( lostream );
+                Load( loReader );
             }
         }
 
@@ -502,9 +502,9 @@ namespace Dalvatro.SYSADEX.Common
                         string lsValue = (string) ProcessText( aoReader, typeof( string ) );
 
                         if ( StringUtils.IsEmpty( asSep ) )
-                            asSep = ";";
+                            asSep = PropertyList.DEFAULT_SEPARATOR;
 
-                        if ( lsValue != "<empty>" )
+                        if ( lsValue != PropertyList.EMPTY_LIST )
                             aoDestList.SetString( lsValue, asSep );
                         break;
 
@@ -740,7 +740,7 @@ namespace Dalvatro.SYSADEX.Common
             object loValue = null;
 
             // Valor nulo é tratado de forma especial
-            if ( atType != null && aoReader.Value != "null" )
+            if ( atType != null && aoReader.Value != PropertyList.NULL_VALUE )
             {
                 if ( !atType.IsPrimitive && atType != typeof( string ) && atType.IsSerializable )
                     loValue = Deserialize( aoReader.Value, atType );
@@ -823,7 +823,7 @@ namespace Dalvatro.SYSADEX.Common
             StringBuilder lsStr = new StringBuilder();
 
             if ( StringUtils.IsEmpty( asSep ) )
-                asSep = ";";
+                asSep = PropertyList.DEFAULT_SEPARATOR;
 
             foreach ( DictionaryEntry poEntry in aoList )
             {
@@ -836,7 +836,7 @@ namespace Dalvatro.SYSADEX.Common
                 object lsValue = poEntry.Value;
 
                 if ( lsValue == null )
-                    lsStr.Append( string.Format( "{0}={1}", name, "null" ) ).Append( asSep );
+                    lsStr.Append( string.Format( "{0}={1}", name, PropertyList.NULL_VALUE ) ).Append( asSep );
                 else
                     lsStr.Append( string.Format( "{0}={1}", name, FormatValue( lsValue ) ) ).Append( asSep );
             }
@@ -845,7 +845,7 @@ namespace Dalvatro.SYSADEX.Common
             if ( lsStr.Length > 0 )
                 lsStr.Remove( lsStr.Length - asSep.Length, asSep.Length );
             else
-                lsStr.Append( "<empty>" );
+                lsStr.Append( PropertyList.EMPTY_LIST );
 
             aoWriter.WriteString( lsStr.ToString() );
         }
@@ -1049,15 +1049,15 @@ namespace Dalvatro.SYSADEX.Common
         /// <param name="aoValue"></param>
         /// 
         protected void WriteValue( XmlTextWriter aoWriter, PropertyList aoList, string asName, object aoValue,
-            string lsAttrName, string loAttrValue, PropertyMetaData aoMetaData )
+            string asAttrName, string asAttrValue, PropertyMetaData aoMetaData )
         {
             string lsName, lsContext;
             GetXmlContext( asName, out lsContext, out lsName );
-            WriteValue( aoWriter, aoList, lsContext, lsName, aoValue, lsAttrName, loAttrValue, true, aoMetaData );            
+            WriteValue( aoWriter, aoList, lsContext, lsName, aoValue, asAttrName, asAttrValue, true, aoMetaData );            
         }
 
         protected void WriteValue( XmlTextWriter aoWriter, PropertyList aoList, string asContext, string asName, object aoValue,
-                string lsAttrName, string loAttrValue, bool abIsTagName, PropertyMetaData aoMetaData )
+                string asAttrName, string asAttrValue, bool abIsTagName, PropertyMetaData aoMetaData )
         {
             if ( aoValue != null )
             {
@@ -1074,8 +1074,8 @@ namespace Dalvatro.SYSADEX.Common
                     else
                         aoWriter.WriteStartElement( XML_PREFIX, XML_LIST_ITEM, null );
 
-                    if ( lsAttrName != null )
-                        WriteAttribute( aoWriter, lsAttrName, loAttrValue );
+                    if ( asAttrName != null )
+                        WriteAttribute( aoWriter, asAttrName, asAttrValue );
 
                     WriteType( aoWriter, aoList, asContext, asName, aoValue, aoMetaData );
 
@@ -1097,8 +1097,8 @@ namespace Dalvatro.SYSADEX.Common
                     else
                         aoWriter.WriteStartElement( XML_PREFIX, XML_LIST_ITEM, null );
 
-                    if ( lsAttrName != null )
-                        WriteAttribute( aoWriter, lsAttrName, loAttrValue );
+                    if ( asAttrName != null )
+                        WriteAttribute( aoWriter, asAttrName, asAttrValue );
 
                     WriteType( aoWriter, aoList, asContext, asName, aoValue );
                     aoWriter.WriteString( Serialize( aoValue ) );
@@ -1112,10 +1112,10 @@ namespace Dalvatro.SYSADEX.Common
                 else
                     aoWriter.WriteStartElement( XML_PREFIX, XML_LIST_ITEM, null );
 
-                if ( lsAttrName != null )
-                    WriteAttribute( aoWriter, lsAttrName, loAttrValue );
+                if ( asAttrName != null )
+                    WriteAttribute( aoWriter, asAttrName, asAttrValue );
 
-                aoWriter.WriteString( "null" );
+                aoWriter.WriteString( PropertyList.NULL_VALUE );
                 aoWriter.WriteEndElement();
             }
         }
@@ -1137,22 +1137,22 @@ namespace Dalvatro.SYSADEX.Common
         /// Escreve o tipo do objeto que está sendo persistido
         /// </summary>
         /// <param name="aoWriter"></param>
-        /// <param name="loValue"></param>
+        /// <param name="aoValue"></param>
         /// 
-        protected void WriteType( XmlTextWriter aoWriter, PropertyList aoList, string asContext, string asName, object loValue )
+        protected void WriteType( XmlTextWriter aoWriter, PropertyList aoList, string asContext, string asName, object aoValue )
         {
-            WriteType( aoWriter, aoList, asContext, asName, loValue, null );
+            WriteType( aoWriter, aoList, asContext, asName, aoValue, null );
         }
 
-        protected void WriteType( XmlTextWriter aoWriter, PropertyList aoList, string asContext, string asName, object loValue,
+        protected void WriteType( XmlTextWriter aoWriter, PropertyList aoList, string asContext, string asName, object aoValue,
             PropertyMetaData aoMetaData )
         {
             // Informa o nome qualificado apenas para tipos de outros assemblies
-            if ( loValue.GetType().Assembly.GetName().Name != "mscorlib" &&
-                !loValue.GetType().Assembly.Equals( this.GetType().Assembly ) )
-                WriteAttribute( aoWriter, XML_ATTR_TYPE, loValue.GetType().AssemblyQualifiedName );
+            if ( aoValue.GetType().Assembly.GetName().Name != "mscorlib" &&
+                !aoValue.GetType().Assembly.Equals( this.GetType().Assembly ) )
+                WriteAttribute( aoWriter, XML_ATTR_TYPE, aoValue.GetType().AssemblyQualifiedName );
             else
-                WriteAttribute( aoWriter, XML_ATTR_TYPE, loValue.GetType().FullName );
+                WriteAttribute( aoWriter, XML_ATTR_TYPE, aoValue.GetType().FullName );
             
             if ( aoMetaData != null )
                 PropertyMetaData.WriteMetaData( aoWriter, aoMetaData );
@@ -1196,13 +1196,13 @@ namespace Dalvatro.SYSADEX.Common
             if ( ioFormatter == null )
                 ioFormatter = new BinaryFormatter();
 
-            object laeReturn;
+            object loResult;
             byte[] buffer = Convert.FromBase64String( asValue );
 
             using ( MemoryStream ms = new MemoryStream( buffer ) )
-                laeReturn = ioFormatter.Deserialize( ms );
+                loResult = ioFormatter.Deserialize( ms );
 
-            return laeReturn;
+            return loResult;
         }
         #endregion
         #endregion
