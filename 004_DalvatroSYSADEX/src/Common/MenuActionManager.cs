@@ -391,21 +391,21 @@ namespace Dalvatro.SYSADEX.Common
         /// </summary>
         protected virtual bool OnFilterDropDownItems(ToolStripItem aoItem)
         {
-            bool llResult = true;
+            bool lbResult = true;
 
             if (FilterDropDownItems != null)
             {
                 FilterDropDownItemsEventArgs e = new FilterDropDownItemsEventArgs(aoItem);
                 FilterDropDownItems(this, e);
-                llResult = !e.Filtered;
+                lbResult = !e.Filtered;
             }
 
-            return llResult;
+            return lbResult;
         }
 
         protected virtual void OnSplitButtonChangeText(MenuActionItem aoItem)
         {
-            bool llResult = true;
+            bool lbResult = true;
             // Direct cast: only valid when ToolItem is a ToolStripSplitButton, which every caller
             // checks first.
             ToolStripSplitButton loSplitButton = (ToolStripSplitButton)ToolItem;
@@ -414,10 +414,10 @@ namespace Dalvatro.SYSADEX.Common
             {
                 SplitButtonChangeTextEventArgs e = new SplitButtonChangeTextEventArgs(aoItem);
                 SplitButtonChangeText(this, e);
-                llResult = e.AllowDefaultAction;
+                lbResult = e.AllowDefaultAction;
             }
 
-            if (llResult)
+            if (lbResult)
             {
                 // Keeps the button's old image when the chosen child has none.
                 if (aoItem.ioItem.Image != null)

@@ -191,9 +191,9 @@ namespace Dalvatro.SYSADEX.Common
 
             ioList.Remove(aoPropInfo.Name);
 
-            int llIndex = IndexOf(aoPropInfo.Name);
-            if (llIndex >= 0)  //It's not a new added propertyInfo
-                ioProperties.RemoveAt(llIndex);
+            int liIndex = IndexOf(aoPropInfo.Name);
+            if (liIndex >= 0)  //It's not a new added propertyInfo
+                ioProperties.RemoveAt(liIndex);
 
             XmlPropertyInfo loNewPropInfo = new XmlPropertyInfo(aoPropInfo);
             loNewPropInfo.Name = asNewName;

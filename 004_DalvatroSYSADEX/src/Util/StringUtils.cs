@@ -497,7 +497,6 @@ namespace Dalvatro.SYSADEX.Util
         {
             // Empty or whitespace-only input adds nothing to the list.
             if (IsEmpty(asSource)) return;
-            if (IsEmpty(asSource)) return;
 
             int liDelimiterLen = asDelimiter.Length;
             // Delimiters are matched case-insensitively through ToUpper. Text with no delimiter is
@@ -1117,17 +1116,17 @@ namespace Dalvatro.SYSADEX.Util
             // FormD splits accented letters into a base letter followed by combining marks.
             // Dropping the NonSpacingMark characters then leaves the base letters, so "é" becomes
             // "e".
-            string loNormalizedRTF = asSource.Normalize(NormalizationForm.FormD);
+            string lsNormalized = asSource.Normalize(NormalizationForm.FormD);
 
             StringBuilder loStringBuilder = new StringBuilder();
 
-            for (int i = 0; i < loNormalizedRTF.Length; i++)
+            for (int i = 0; i < lsNormalized.Length; i++)
             {
-                UnicodeCategory uc = CharUnicodeInfo.GetUnicodeCategory(loNormalizedRTF[i]);
+                UnicodeCategory uc = CharUnicodeInfo.GetUnicodeCategory(lsNormalized[i]);
 
                 if (uc != UnicodeCategory.NonSpacingMark)
                 {
-                    loStringBuilder.Append(loNormalizedRTF[i]);
+                    loStringBuilder.Append(lsNormalized[i]);
                 }
             }
 
@@ -1204,17 +1203,17 @@ namespace Dalvatro.SYSADEX.Util
         public static string NormalizeString(string asString)
         {
             // Same FormD decomposition and removal of combining marks as RemoveAccents.
-            string loNormalizedRTF = asString.Normalize(NormalizationForm.FormD);
+            string lsNormalized = asString.Normalize(NormalizationForm.FormD);
 
             StringBuilder loStringBuilder = new StringBuilder();
 
-            for (int i = 0; i < loNormalizedRTF.Length; i++)
+            for (int i = 0; i < lsNormalized.Length; i++)
             {
-                UnicodeCategory uc = CharUnicodeInfo.GetUnicodeCategory(loNormalizedRTF[i]);
+                UnicodeCategory uc = CharUnicodeInfo.GetUnicodeCategory(lsNormalized[i]);
 
                 if (uc != UnicodeCategory.NonSpacingMark)
                 {
-                    loStringBuilder.Append(loNormalizedRTF[i]);
+                    loStringBuilder.Append(lsNormalized[i]);
                 }
             }
 
