@@ -26,7 +26,7 @@ namespace Dalvatro.SYSADEX.Data
        /// Uses ";" as the separator when none is given.
        /// </summary>
        public DBMSInfo(String asName, Type atConnectionType, Type atDataParameter, Type atAdapterType, bool abNamedParameters, String asParameterPrefix, System.Collections.ArrayList aoDefProps)
-           : this(asName, atConnectionType, atDataParameter, atAdapterType, ";", abNamedParameters, asParameterPrefix, aoDefProps)
+           : this(asName, atConnectionType, atDataParameter, atAdapterType, PropertyList.DEFAULT_SEPARATOR, abNamedParameters, asParameterPrefix, aoDefProps)
            { }
 
        /// <summary>
@@ -168,8 +168,7 @@ namespace Dalvatro.SYSADEX.Data
 
         public IDbDataAdapter CreateAdapter()
         {
-            IDbDataAdapter oResult = (IDbDataAdapter)Activator.CreateInstance(itAdapterType);
-            return oResult;
+            return (IDbDataAdapter)Activator.CreateInstance(itAdapterType);
         }
 
         public IDataParameter CreateParameter(String asName, Object aoValue)
@@ -287,7 +286,7 @@ namespace Dalvatro.SYSADEX.Data
                  }
 
                  lSql.Append(lChar);
-            };
+            }
 
             if (lParams != null) aoParams = lParams.ToArray();
 
